@@ -125,7 +125,7 @@ public class Bird : Entity
 		}
 
 		FaceTowards(perch.transform.position.x);
-		var f = new Script().SetBusy()
+		var f = new Script().SetBusy(true)
 		.PlayAnim(BirdAnim.Flap).PlaySound(flapSFX).Anim(1.5f).Position(perch.transform.position.x, perch.transform.position.y)
 		.Wait(0.75f).Run(() => {
 			if (perch.name.Contains("PerchLocation"))depth = -10;

@@ -1,6 +1,7 @@
 using Lantevan;
 using UnityEngine;
 using System;
+using Math = Lantevan.Math;
 
 public class Car : Entity
 {

@@ -487,12 +487,12 @@ public class DesertScene : SceneBase {
 			CharacterSnort (_evdavio);
 		});
 		_george.WalkTo (evdavioTargetPosition + Vector2.left * 1.5f, 6, 0.2f);
-		Vector2 emilyTargetPosition = _walkToPoint.transform.position  + Vector2.right * 2f;
+		Vector2 emilyTargetPosition = (Vector2)_walkToPoint.transform.position  + Vector2.right * 2f;
 		_emily.WalkTo (emilyTargetPosition, 6, 0.2f, (Character) => {
 			_emily.PlayAnim (CharacterAnim.Attention, true);
 		});
 		_emily.PlayAnim (CharacterAnim.Attention, true);
-		Vector2 edmondTargetPosition = _walkToPoint.transform.position  + Vector2.right * 5f;
+		Vector2 edmondTargetPosition = (Vector2)_walkToPoint.transform.position  + Vector2.right * 5f;
 		_edmond.WalkTo (edmondTargetPosition, 6, 0.2f, (Character) => {
 			_edmond.Face (_evdavio.x);
 		});

@@ -47,7 +47,7 @@ public class HomeScene : SceneBase
         if(state == 0 || state == 1)
         {
             // George walks one unit slower than the main character, so he trails behind.
-            FollowOtherCharacter(george, mainCharacter, mainCharacter.defaultWalkSpeed -1);
+            FollowOtherCharacter(george, mainCharacter, mainCharacter.defaultWalkSpeed -1, 5, 4);
 
             if(state == 1)
             {

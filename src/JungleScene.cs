@@ -567,7 +567,7 @@ public class JungleScene : SceneBase {
 		Script missionIntro =  new Script()
 			.RunWaitable(()=>PresentStoryPromise(dialogue))
 			.DeferWait(0f)
-			.Anim()
+			.Anim(0.8f)
 			.CamPosition(_evdavio.position+new Vector2(1f,0f))
 			.CamZoom(1.5f)
 			.WaitAll();
@@ -576,7 +576,7 @@ public class JungleScene : SceneBase {
 		if(missionIndex != INTRODUCTION)
 		{
 			missionIntro
-			.Anim()
+			.Anim(0.8f)
 			.Run (action)
 			.CamPosition(_evdavio.position)
 			.CamZoom(1f)

@@ -388,7 +388,7 @@ public class MountainScene : SceneBase
 		{
 			if ( _bird != null && !_bird.busy )
 			{
-				_bird.Startle();
+				_bird.Startle(null, null);
 			}
 		}
 		else if ( input.entity == _daddyDog && !_daddyDog.busy )

@@ -464,7 +464,7 @@ public class MuddyScene : SceneBase
             return;
 
         bird.busy = true;
-        bird.Squawk(bird);
+        bird.Squawk(bird, null);
     }
     
     private void PenguinAppears()
@@ -596,7 +596,7 @@ public class MuddyScene : SceneBase
             .Wait(0.5f)
             .Run(() =>
                 {
-                    PlaySound(splatSFX, 1f, false);
+                    PlaySound(splatSFX, 1f);
             
                     if (c == _evdavio)
                        _evdavioSplat.PlayAnim("splat", false, null);

@@ -8,9 +8,9 @@ using Spine;
 [RequireComponent(typeof(EntityAutoDepthSort))]
 class Penguin : Entity
 {
-    const int STATE_IDLE = 0;
+    public const int STATE_IDLE = 0;
     const int STATE_JUMPING = 1;
-    const int STATE_WANDERING = 2;
+    public const int STATE_WANDERING = 2;
     const int STATE_NUDGED = 3;
     const int STATE_SQUAWKING = 4;
     const int STATE_FALL_OVER = 5;

@@ -122,7 +122,7 @@ public abstract class SceneBase : Scene, IUIDelegate {
             audioName = tag.Substring(i + 1);
             tag = tag.Substring(0, i);
         }
-        Broadcast(tag, audioName);
+        Broadcast(tag, audioName, null);
     }
 
     public void FadeToMap() {
@@ -144,7 +144,7 @@ public abstract class SceneBase : Scene, IUIDelegate {
 
     #region Story
 
-    protected void SetStoryBoxVisible(bool visible, bool animated) {
+    protected void SetStoryBoxVisible(bool visible = true, bool animated = true) {
         _ui.SetStoryBoxVisible(visible, animated);
     }
 
@@ -219,7 +219,7 @@ public abstract class SceneBase : Scene, IUIDelegate {
                 Vector2 p = target.position + new Vector2(evadeDistance * dir, 0);
                 Vector2 p2 = GetFloorPointUnderPoint(p);
                 if (p2.x == p.x) {
-                    character.WalkTowards(p, walkSpeed * 1.2f);
+                    character.WalkTowards(p, walkSpeed * 1.2f, deadZone);
                     i = 2;
                 } else {
                     dir *= -1;

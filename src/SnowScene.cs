@@ -175,13 +175,13 @@ internal class SnowScene : SceneBase
 		camera2d.SetZoom(0.8f, 0f);
 		PlaySound(planeLandSFX);
 		plane.PlayAnim("plane landing");
-		Run(new Script().Wait(5f).Run(delegate
+		Run(new Script().Wait(5f).Run(delegate()
 		{
 			ExitVehicle(evdavio, 0f);
 			camera2d.SetZoom(1f, 0.5f);
 			camera2d.SetFollowTarget(cameraFollowObject.transform, 0.1f);
 		}).Wait(0.3f)
-			.Run(delegate
+			.Run(delegate()
 			{
 				evdavioDepthSort.enabled = true;
 			})
@@ -189,7 +189,7 @@ internal class SnowScene : SceneBase
 			.Anim(2f, Ease.Out)
 			.CamZoom(1.1f)
 			.EndAnim()
-			.Run(delegate
+			.Run(delegate()
 			{
 				evdavio.WalkTo(suzyIntroPos.transform.position + Vector3.left * 2f, -1f, 0.2f, delegate
 				{
@@ -233,7 +233,7 @@ internal class SnowScene : SceneBase
 			busy = true;
 			camera2d.SetZoom(2f, 1f);
 			Script script = new Script().RunWaitable(() => PresentStoryPromise(meetingOne)).DeferWait().WaitAll()
-				.Run(delegate
+				.Run(delegate()
 				{
 					suzy.PlayAnim(CharacterAnim.Attention);
 					_missionIndex = 2;
@@ -245,7 +245,7 @@ internal class SnowScene : SceneBase
 		else if (_missionIndex == 2)
 		{
 			busy = true;
-			Script script2 = new Script().RunWaitable(() => PresentStoryPromise(meetingTwo)).Wait(0f).Run(delegate
+			Script script2 = new Script().RunWaitable(() => PresentStoryPromise(meetingTwo)).Wait(0f).Run(delegate()
 			{
 				camera2d.SetFollowTarget(cameraFollowObject.transform, 0.2f);
 				suzy.WalkTo(_suzyStartPosition, -1f, 0f, delegate(Character c)
@@ -310,7 +310,7 @@ internal class SnowScene : SceneBase
 			if (activePenguinCount == 2)
 			{
 				busy = true;
-				Run(new Script().RunWaitable(() => PresentStoryPromise(findMorePenguins)).Wait(0f).Run(delegate
+				Run(new Script().RunWaitable(() => PresentStoryPromise(findMorePenguins)).Wait(0f).Run(delegate()
 				{
 					busy = false;
 					CharacterSnort(evdavio);
@@ -373,7 +373,7 @@ internal class SnowScene : SceneBase
 		PlaySound(popSFX);
 		suzy.Wear(suzyClothes);
 		penguinWithHat.WearHat(null);
-		penguinWithHat.state = Penguin.State.Idle;
+		penguinWithHat.state = Penguin.STATE_IDLE;
 		penguinWithHat.Squawk();
 	}
 
@@ -396,7 +396,7 @@ internal class SnowScene : SceneBase
 		camera2d.SetPosition(6.5f, -1.14f, 1f);
 		camera2d.SetZoom(2.5f, 1f);
 		busy = true;
-		Run(new Script().RunWaitable(() => PresentStoryPromise(findPenguins)).Wait(0f).Run(delegate
+		Run(new Script().RunWaitable(() => PresentStoryPromise(findPenguins)).Wait(0f).Run(delegate()
 		{
 			CharacterSnort(evdavio);
 			state = 2;
@@ -409,7 +409,7 @@ internal class SnowScene : SceneBase
 		busy = true;
 		Run(new Script().RunWaitable(() => PresentStoryPromise(narrSeven)).Wait(0f).RunWaitable(() => PresentStoryPromise(enoughPenguins))
 			.Wait(0f)
-			.Run(delegate
+			.Run(delegate()
 			{
 				CharacterSnort(evdavio);
 				PromptForMission(4);
@@ -421,7 +421,7 @@ internal class SnowScene : SceneBase
 	{
 		state = 2;
 		busy = true;
-		Run(new Script().RunWaitable(() => PresentStoryPromise(tooManyPenguins)).Wait(0f).Run(delegate
+		Run(new Script().RunWaitable(() => PresentStoryPromise(tooManyPenguins)).Wait(0f).Run(delegate()
 		{
 			CharacterSnort(evdavio);
 			state = 2;
@@ -434,7 +434,7 @@ internal class SnowScene : SceneBase
 		if (!busy)
 		{
 			busy = true;
-			Run(new Script().RunWaitable(() => PresentStoryPromise(perfectNumberOfPenguins)).Wait(0f).Run(delegate
+			Run(new Script().RunWaitable(() => PresentStoryPromise(perfectNumberOfPenguins)).Wait(0f).Run(delegate()
 			{
 				CharacterSnort(evdavio);
 				PromptForMission(5);
@@ -451,7 +451,7 @@ internal class SnowScene : SceneBase
 		penguinWithHat = penguin;
 		penguinWithHat.WearHat(suzyClothes[0].sprite);
 		evdavio.WalkTo(_evdavioAtHolePosition.transform.position, 0f, 0.1f, null);
-		Run(new Script().RunWaitable(() => PresentStoryPromise(PenguinHat)).Wait(0f).Run(delegate
+		Run(new Script().RunWaitable(() => PresentStoryPromise(PenguinHat)).Wait(0f).Run(delegate()
 		{
 			evdavio.Face(suzy.x);
 			CharacterSnort(evdavio);
@@ -520,39 +520,39 @@ internal class SnowScene : SceneBase
 		_missionIndex = 6;
 		float length = byeSuzy.narration.length;
 		float length2 = byeEvdavio.narration.length;
-		Run(new Script().Run(delegate
+		Run(new Script().Run(delegate()
 		{
 			camera2d.SetPosition(6.5f, -1.14f, 0.2f);
 			camera2d.SetZoom(2.5f, 0.2f);
 		}).Wait(0.2f)
-			.Run(delegate
+			.Run(delegate()
 			{
 				// The first SetPosition snaps the penguin beside Suzy; the second, with a duration
 				// of 1, waddles it closer, timed to match the 1 second wait before the hats swap.
 				penguinWithHat.SetPosition(suzy.position + new Vector2(-2f, -3f));
-				penguinWithHat.state = Penguin.State.Waddle;
+				penguinWithHat.state = Penguin.STATE_WANDERING;
 				penguinWithHat.flipX = true;
 				penguinWithHat.PlayAnim("waddle", true);
 				penguinWithHat.SetPosition(suzy.position + new Vector2(-1f, -1f), 1f);
 			})
 			.Wait(1f)
-			.Run(delegate
+			.Run(delegate()
 			{
 				SwapHats();
-				penguinWithHat.state = Penguin.State.Waddle;
+				penguinWithHat.state = Penguin.STATE_WANDERING;
 				penguinWithHat.flipX = false;
 				penguinWithHat.PlayAnim("waddle", true);
 				penguinWithHat.SetPosition(suzy.position + new Vector2(-2f, -4f), 1f);
 			})
 			.RunWaitable(() => PresentStoryPromise(ending))
 			.Wait(0f)
-			.RunWaitable(delegate
+			.RunWaitable(delegate()
 			{
 				evdavio.PlayAnim(CharacterAnim.Talk, false);
 				return PresentStoryPromise(byeSuzy);
 			})
 			.Wait(0f)
-			.RunWaitable(delegate
+			.RunWaitable(delegate()
 			{
 				suzy.PlayAnim(CharacterAnim.Talk, false);
 				return PresentStoryPromise(byeEvdavio);
@@ -561,7 +561,7 @@ internal class SnowScene : SceneBase
 			.Anim(1.5f, Ease.InOut)
 			.CamZoom(0.8f)
 			.EndAnim()
-			.Run(delegate
+			.Run(delegate()
 			{
 				camera2d.SetFollowTarget(evdavio.transform, 0.2f);
 				mainCharacter = null;

@@ -184,7 +184,7 @@ namespace Lantevan {
 		}
 
 		public Script SetBusy(bool value) {
-			return AddInstr(new SetFlagInstr(SceneFlags.BUSY, value));
+			return AddInstr(new SetFlagInstr(SetFlagInstr.FLAG_BUSY, value));
 		}
 
 		public Script Append(Script other) {

@@ -1,0 +1,7 @@
+namespace Lantevan {
+	public enum PromiseState {
+		Pending,
+		Fulfilled,
+		Rejected
+	}
+}
