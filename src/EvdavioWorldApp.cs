@@ -32,6 +32,9 @@ public class EvdavioWorldApp : Lantevan.App {
 
 	protected override void Awake() {
 		base.Awake();
+		// A fresh save is created here, before any Start, so scenes reading save while they wake
+		// never see null.
+		CreateNewSave();
 		InitGoogleAnalytics();
 		InitFacebook();
 	}
@@ -74,10 +77,6 @@ public class EvdavioWorldApp : Lantevan.App {
 	}
 
 	protected override void Start() {
-		// A fresh save is created before base.Start so scenes reading save during startup never
-		// see null.
-		CreateNewSave();
-		
 		base.Start();
 	}
 

@@ -112,7 +112,7 @@ namespace Lantevan {
 					var toWaypoint = _waypoint - worldPosition;
 					// A sign change of the offset to the waypoint between before and after the
 					// move means the step overshot it; with gravity only x must cross.
-					goalReached = ((precheckToWaypoint.x < 0) != (toWaypoint.x >= 0)) && (gravity || (precheckToWaypoint.y < 0) != (toWaypoint.y >= 0));
+					goalReached = ((precheckToWaypoint.x < 0) != (toWaypoint.x < 0)) && (gravity || (precheckToWaypoint.y < 0) != (toWaypoint.y < 0));
 					
 					//Move to waypoint
 					if (goalReached) {

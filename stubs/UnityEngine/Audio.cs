@@ -4,11 +4,10 @@ using StandIn;
 namespace UnityEngine {
 	public class AudioClip : Object {
 		public int samples { get; private set; }
-		public int channels { get; private set; }
 		public int frequency { get; private set; }
 		public float length => frequency > 0 ? (float)samples / frequency : 0;
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-			new AudioClip { n = name, samples = lengthSamples, channels = channels, frequency = frequency };
+			new AudioClip { n = name, samples = lengthSamples, frequency = frequency };
 	}
 
 	public sealed class AudioSource : Behaviour {
@@ -31,7 +30,7 @@ namespace UnityEngine {
 		internal override void Step(float dt) {
 			if (!isPlaying || AudioListener.pause && !ignoreListenerPause) return;
 			if (clip is null) { Stop(); return; }
-			t += ignoreListenerPause ? Time.unscaledDeltaTime : dt;
+			t += Time.unscaledDeltaTime; // sound runs on while time is scaled to 0, as in Unity
 			if (t >= clip.length) {
 				if (loop && clip.length > 0) t %= clip.length;
 				else Stop();

@@ -90,12 +90,12 @@ namespace UnityEngine {
 		static void CopyFields(Object from, Object to) {
 			for (var t = from.GetType(); t != typeof(Object); t = t.BaseType)
 				foreach (var f in t.GetFields(All)) {
-					if (typeof(Delegate).IsAssignableFrom(f.FieldType) || t.Assembly != typeof(Object).Assembly && (f.IsNotSerialized || f.IsInitOnly || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false))) continue;
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType) || t.Assembly != typeof(Object).Assembly && (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false))) continue;
 					var v = f.GetValue(from);
 					var vt = v?.GetType();
 					if (v is Array a) v = a.Clone();
 					else if (v is System.Collections.IList && vt.IsGenericType) v = Activator.CreateInstance(vt, v);
-					else if (v != null && v is not Object && vt.IsClass && vt.IsSerializable && vt.Assembly != typeof(object).Assembly) v = shallow.Invoke(v, null);
+					else if (v != null && v is not Object && vt.IsClass && vt.IsDefined(typeof(SerializableAttribute), false) && vt.Assembly != typeof(object).Assembly) v = shallow.Invoke(v, null);
 					f.SetValue(to, v);
 				}
 		}
@@ -115,12 +115,9 @@ namespace UnityEngine {
 		internal GameObject go;
 		public GameObject gameObject => go;
 		public Transform transform => go.tf;
-		public string tag { get => go.tag; set => go.tag = value; }
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(Type t) => go.GetComponent(t);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
-		public T[] GetComponents<T>() => go.GetComponents<T>();
 		internal virtual void Step(float dt) { }   // engine work each frame, after Update
 		internal virtual void Cloned() { }         // after Instantiate copied this component
 	}
@@ -170,7 +167,6 @@ namespace UnityEngine {
 		internal Transform tf;
 		internal bool self = true, keep;
 		public string tag = "Untagged";
-		public int layer;
 		public SceneManagement.Scene scene { get; internal set; }
 
 		public GameObject() : this("New Game Object") { }
@@ -218,10 +214,12 @@ namespace UnityEngine {
 		}
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-		public Component AddComponent(Type t) {
+		public Component AddComponent(Type t) => AddComponent(t, t);
+		// A requirement that the component being added (top) meets itself is not added again.
+		Component AddComponent(Type t, Type top) {
 			foreach (RequireComponent a in t.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var r in new[] { a.m_Type0, a.m_Type1 })
-					if (r != null && GetComponent(r) == null) AddComponent(r);
+					if (r != null && !r.IsAssignableFrom(top) && GetComponent(r) == null) AddComponent(r, top);
 			if (t == typeof(RectTransform)) {
 				if (tf is RectTransform rt) return rt;
 				var n = new RectTransform { go = this };

@@ -10,10 +10,8 @@ namespace UnityEngine {
 		public static Vector2 left => new Vector2(-1, 0);
 		public static Vector2 right => new Vector2(1, 0);
 		public static Vector2 up => new Vector2(0, 1);
-		public static Vector2 down => new Vector2(0, -1);
 		public float sqrMagnitude => x * x + y * y;
 		public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-		public Vector2 normalized { get { var v = this; v.Normalize(); return v; } }
 		public void Normalize() { float m = magnitude; if (m > 1e-5f) { x /= m; y /= m; } else x = y = 0; }
 		public void Scale(Vector2 s) { x *= s.x; y *= s.y; }
 		public void Set(float x, float y) { this.x = x; this.y = y; }
@@ -42,7 +40,6 @@ namespace UnityEngine {
 		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 		public static Vector3 zero => default;
-		public static Vector3 one => new Vector3(1, 1, 1);
 		public static Vector3 forward => new Vector3(0, 0, 1);
 		public static Vector3 left => new Vector3(-1, 0, 0);
 		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -52,7 +49,6 @@ namespace UnityEngine {
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float f) => new Vector3(a.x * f, a.y * f, a.z * f);
-		public static Vector3 operator /(Vector3 a, float f) => new Vector3(a.x / f, a.y / f, a.z / f);
 		public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
 	}
 
@@ -62,12 +58,10 @@ namespace UnityEngine {
 		public static Color black => new Color(0, 0, 0);
 		public static Color white => new Color(1, 1, 1);
 		public static Color red => new Color(1, 0, 0);
-		public static Color clear => new Color(0, 0, 0, 0);
 		public static Color Lerp(Color x, Color y, float t) {
 			t = Mathf.Clamp01(t);
 			return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
 		}
-		public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
 	}
 
 	// Rotations are kept as euler angles (the game turns things about z only).
@@ -85,10 +79,6 @@ namespace UnityEngine {
 		public float yMin { get => y; set { height += y - value; y = value; } }
 		public float xMax { get => x + width; set => width = value - x; }
 		public float yMax { get => y + height; set => height = value - y; }
-		public Vector2 center => new Vector2(x + width / 2, y + height / 2);
-		public Vector2 size => new Vector2(width, height);
-		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-		public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
 	}
 
 	public struct Bounds {
@@ -97,7 +87,6 @@ namespace UnityEngine {
 		public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
-		public override string ToString() => $"Center: {center}, Extents: {extents}";
 	}
 
 	// Only built and handed to Graphics.DrawMesh, which draws nothing.
@@ -114,28 +103,24 @@ namespace UnityEngine {
 	}
 
 	public static class Mathf {
-		public const float PI = (float)Math.PI, Infinity = float.PositiveInfinity, Rad2Deg = 180f / PI, Deg2Rad = PI / 180f, Epsilon = float.Epsilon;
+		public const float PI = (float)Math.PI, Infinity = float.PositiveInfinity, Rad2Deg = 180f / PI, Deg2Rad = PI / 180f;
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);
 		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Abs(float f) => Math.Abs(f);
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
 		public static float Log(float f, float b) => (float)Math.Log(f, b);
 		public static float Min(float a, float b) => a < b ? a : b;
 		public static float Max(float a, float b) => a > b ? a : b;
-		public static float Sign(float f) => f >= 0 ? 1 : -1;
 		public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
 		public static float Clamp01(float v) => Clamp(v, 0, 1);
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float Repeat(float t, float len) => Clamp(t - (float)Math.Floor(t / len) * len, 0, len);
 		public static float DeltaAngle(float a, float b) { float d = Repeat(b - a, 360); return d > 180 ? d - 360 : d; }
 		public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
-		public static float MoveTowards(float cur, float target, float maxDelta) => Math.Abs(target - cur) <= maxDelta ? target : cur + Sign(target - cur) * maxDelta;
 		public static float Ceil(float f) => (float)Math.Ceiling(f);
 		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
 		public static int FloorToInt(float f) => (int)Math.Floor(f);
-		public static int RoundToInt(float f) => (int)Math.Round(f);
 		public static int ClosestPowerOfTwo(int v) {
 			int p = 1;
 			while (p * 2 <= v) p *= 2;

@@ -7,19 +7,15 @@ namespace UnityEngine {
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float timeSinceLevelLoad { get; internal set; }
-		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1;
 		internal static void Advance(float dt) {
 			unscaledDeltaTime = dt;
 			deltaTime = dt * timeScale;
 			time += deltaTime;
-			unscaledTime += dt;
 			timeSinceLevelLoad += deltaTime;
-			frameCount++;
 		}
-		internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = timeSinceLevelLoad = 0; frameCount = 0; timeScale = 1; }
+		internal static void Reset() { deltaTime = unscaledDeltaTime = time = timeSinceLevelLoad = 0; timeScale = 1; }
 	}
 
 	// Mouse button 0 as the host sets it (Engine.SetPointer); Down and Up hold for the frame of the change.

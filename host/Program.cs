@@ -1,0 +1,102 @@
+// The example host: does Unity's player part for the game on the stand-in engine. It registers a loader for
+// each scene (Scenes.cs), starts at "splash" or at the scene named by the first argument, and runs frames of
+// 1/60 s as the commands on standard input ask: wait SECONDS, tap NAME | tap X Y, drag NAME X Y, click NAME,
+// look, quit. Settings: ADVERTS_MANIFEST_URL, STORIES (a file of "scene/field: text" lines).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Lantevan;
+using Object = UnityEngine.Object;
+
+static class Program {
+	static void Main(string[] args) {
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		var stories = Environment.GetEnvironmentVariable("STORIES");
+		if (!string.IsNullOrEmpty(stories))
+			foreach (var l in File.ReadAllLines(stories)) {
+				int i = l.IndexOf(':');
+				if (i > 0) Make.stories[l.Substring(0, i).Trim()] = l.Substring(i + 1).Trim();
+			}
+		Scenes.Register();
+		Do(() => Engine.Play(args.Length > 0 ? args[0] : "splash"));
+		for (string line; (line = Console.ReadLine()) != null && line.Trim() != "quit";) Do(() => Command(line.Trim()));
+	}
+
+	static void Do(Action a) {
+		try { a(); } catch (Exception e) { Engine.Print("Exception: " + e); }
+	}
+
+	static void Command(string line) {
+		var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0) return;
+		var rest = line.Substring(w[0].Length).Trim();
+		switch (w[0]) {
+			case "wait":
+				for (int i = (int)System.Math.Round(float.Parse(w[1]) * 60); i > 0; i--) Engine.Frame();
+				break;
+			case "tap": {
+				var p = w.Length == 3 && float.TryParse(w[1], out var x) && float.TryParse(w[2], out var y) ? new Vector2(x, y) : Where(rest);
+				Pointer(p, true);
+				Pointer(p, false);
+				break;
+			}
+			case "drag": {
+				var a = Where(string.Join(" ", w, 1, w.Length - 3));
+				var b = new Vector2(float.Parse(w[w.Length - 2]), float.Parse(w[w.Length - 1]));
+				for (int i = 0; i <= 30; i++) Pointer(Vector2.Lerp(a, b, i / 30f), true);
+				Pointer(b, false);
+				break;
+			}
+			case "click": Click(rest); break;
+			case "look": Look(); break;
+			default: Engine.Print("[host] unknown command: " + line); break;
+		}
+	}
+
+	// The centre of the named object's collider (or its position), in the world.
+	static Vector2 Where(string name) {
+		var g = GameObject.Find(name);
+		if (g == null) throw new ArgumentException("no active object named " + name);
+		var c = g.GetComponent<Collider2D>();
+		return c != null ? c.bounds.center : g.transform.position;
+	}
+
+	// One frame with the pointer down (or up) over a world point, through the main camera.
+	static void Pointer(Vector2 world, bool down) {
+		var cam = Camera.main;
+		Engine.SetPointer(cam != null ? (Vector2)cam.WorldToScreenPoint(world) : world, down);
+		Engine.Frame();
+	}
+
+	static void Click(string name) {
+		var g = GameObject.Find(name);
+		var b = g != null ? g.GetComponent<Button>() : null;
+		var t = g != null ? g.GetComponent<Toggle>() : null;
+		if (b != null) b.onClick.Invoke();
+		else if (t != null) t.OnPointerClick(new PointerEventData());
+		else throw new ArgumentException("no active button or toggle named " + name);
+	}
+
+	static string V(Vector2 v) => "(" + v.x.ToString("0.00") + ", " + v.y.ToString("0.00") + ")";
+
+	// The scene, the camera, the story box and each active entity: name, position, animation, busy.
+	static void Look() {
+		Engine.Print("[look] scene " + SceneManager.GetActiveScene().name);
+		var cam = Camera.main;
+		if (cam != null) Engine.Print("[look] camera " + V(cam.transform.position) + " size " + cam.orthographicSize.ToString("0.00"));
+		var ui = Object.FindObjectOfType<UI>();
+		if (ui != null && ui.storyView != null) {
+			var text = (Text)typeof(StoryView).GetField("_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui.storyView);
+			bool shown = ui.storyView.GetComponent<RectTransform>().anchoredPosition.y < 0;
+			Engine.Print("[look] story " + (shown ? "" : "(hidden) ") + (text != null ? text.text.Replace('\n', ' ') : ""));
+		}
+		foreach (var e in Object.FindObjectsOfType<Entity>())
+			Engine.Print("[look] " + e.name + " " + V(e.worldPosition) + " " + (e.currentAnimation ?? "-") + (e.busy ? " busy" : ""));
+	}
+}
