@@ -32,7 +32,7 @@ static class Program {
 		try { a(); } catch (Exception e) { Engine.Print("Exception: " + e); }
 	}
 
-	static void Command(string line) {
+	internal static void Command(string line) {
 		var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		if (w.Length == 0) return;
 		var rest = line.Substring(w[0].Length).Trim();

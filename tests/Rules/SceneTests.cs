@@ -48,12 +48,14 @@ public class SceneTests {
 		Assert.Equal(-Mathf.PI / 4, angle, .001f);
 		Near(new Vector2(-4, 0), s.GetFloorPointUnderPoint(new Vector2(-9, 9)));   // beyond an end: that end
 		Near(new Vector2(4, 0), s.GetFloorPointUnderPoint(new Vector2(9, 9)));
-		Near(new Vector2(2, 2), s.GetFloorPointClosestToPoint(new Vector2(3, 3)));
+		Near(new Vector2(-2, 2), s.GetFloorPointClosestToPoint(new Vector2(-3, 3)));
 		Vector2 a = new Vector2(5, 2), b = new Vector2(-5, 2);
 		Assert.True(s.GetFloorPointIntersectingLine(a, b, false, out var first));
 		Near(new Vector2(-2, 2), first);   // the first in floor order
 		Assert.True(s.GetFloorPointIntersectingLine(a, b, true, out var closest));
 		Near(new Vector2(2, 2), closest);   // the closest to the line's start
+		s.GetFloorPointIntersectingLine(b, a, true, out closest);
+		Near(new Vector2(-2, 2), closest);
 		Assert.False(s.GetFloorPointIntersectingLine(new Vector2(-5, 5), new Vector2(5, 5), true, out _));
 	}
 
