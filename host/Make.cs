@@ -97,10 +97,11 @@ static class Make {
 		return e;
 	}
 
-	// A character on the floor under gravity, or placed under parent without it; under an entity it rides
+	// A character (with a seat belt) on the floor under gravity, or placed under parent without it; under an entity it rides
 	// (a Vehicle records the seats).
 	public static Character Chr(string name, float x, float y = Floor, Transform parent = null) {
 		var c = Ent<Character>(name, x, y, parent: parent);
+		c.seatbelt = Item("seatbelt", "on body");
 		c.gravity = c.collides = c.shadow.enabled = parent == null;
 		var v = parent != null ? parent.GetComponent<Entity>() : null;
 		if (v != null && v.GetComponent<Vehicle>() == null) v.gameObject.AddComponent<Vehicle>().passengers = new List<PassengerInfo>();

@@ -59,11 +59,12 @@ static class Program {
 		}
 	}
 
-	// The centre of the named object's collider (or its position), in the world.
+	// The centre of the named object's collider (or its position; a UI object's under it), in the world.
 	static Vector2 Where(string name) {
 		var g = GameObject.Find(name);
 		if (g == null) throw new ArgumentException("no active object named " + name);
 		var c = g.GetComponent<Collider2D>();
+		if (g.transform is RectTransform && Camera.main != null) return Camera.main.ScreenToWorldPoint(g.transform.position);   // on screen
 		return c != null ? c.bounds.center : g.transform.position;
 	}
 
@@ -85,7 +86,7 @@ static class Program {
 
 	static string V(Vector2 v) => "(" + v.x.ToString("0.00") + ", " + v.y.ToString("0.00") + ")";
 
-	// The scene, the camera, the story box and each active entity: name, position, animation, busy.
+	// The scene, the camera, the story box, each active entity (name, position, animation, busy) and the buttons.
 	static void Look() {
 		Engine.Print("[look] scene " + SceneManager.GetActiveScene().name);
 		var cam = Camera.main;
@@ -98,5 +99,13 @@ static class Program {
 		}
 		foreach (var e in Object.FindObjectsOfType<Entity>())
 			Engine.Print("[look] " + e.name + " " + V(e.worldPosition) + " " + (e.currentAnimation ?? "-") + (e.busy ? " busy" : ""));
+		// Each button on screen: its centre in screen pixels, its size as scaled, and "clear" when its image is transparent.
+		foreach (var b in Object.FindObjectsOfType<Selectable>()) {
+			var r = (RectTransform)b.transform;
+			var s = r.rect;
+			var c = (Vector2)r.TransformPoint(new Vector2(s.x + s.width / 2, s.y + s.height / 2));
+			if (c.x > 0 && c.y > 0 && c.x < Engine.screenWidth && c.y < Engine.screenHeight && RectTransformUtility.RectangleContainsScreenPoint(r, c))
+				Engine.Print("[look] button " + b.name + " " + V(c) + " " + V(new Vector2(s.width * r.lossyScale.x, s.height * r.lossyScale.y)) + (b.image != null && b.image.color.a == 0 ? " clear" : ""));
+		}
 	}
 }

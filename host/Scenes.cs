@@ -24,7 +24,8 @@ static class Scenes {
 		Make.Register("ui-title", BuildTitle);
 		Make.Register("ui-more-apps", BuildMoreApps);
 
-		World("garden", "GardenScene", () => Chars(-12, 4, "evdavio", "george", "pedro", "emily", "danny", "suzy", "wendy", "edward"));
+		// no main character: taps in the garden pick speakers, they walk nobody
+		World("garden", "GardenScene", () => Chars(-12, 4, "evdavio", "george", "pedro", "emily", "danny", "suzy", "wendy", "edward"), null, "mainCharacter");
 
 		World("bedroom", "BedroomScene", () => {
 			Chr("evdavio", -4);
@@ -47,7 +48,9 @@ static class Scenes {
 		});
 
 		World("road", "RoadScene", () => {
-			Ride(Ent<Car>("car", -2, -1, 4, 2), CarSeats);
+			var car = Ent<Car>("car", -2, -1, 4, 2);
+			car.bonnet = Art(Obj("bonnet", 1.5f, .8f, car.transform), 1, .4f).gameObject;
+			Ride(car, CarSeats);
 			Chr("rabbit", 0, .5f, Plane("plane", 4, Floor, ("plane-landing", 3f, "plane_landed"), ("plane-takeoff", 3f, null)).transform);
 			for (int i = 0; i < 2; i++) Ent<Entity>("smoke (" + i + ")", -3.5f + i, -.5f, .5f, .5f).gameObject.tag = "Smoke";
 			Art(Obj("background", 0, 4), 40, 10, .5f);
@@ -72,6 +75,7 @@ static class Scenes {
 
 		World("map", "MapScene", () => {
 			var map = Ent<Map>("map", 0, -4, 12, 8);   // map-local space: the map's box from (-6, 0) to (6, 8)
+			map.gameObject.AddComponent<LineRenderer>();   // the trail
 			map.cross = Ent<Entity>("cross", 0, 0, .5f, .5f, map.transform);
 			map.plane = Ent<Entity>("plane", 0, 0, 1, 1, map.transform);
 			var d = new List<MapDestination>();
@@ -110,10 +114,10 @@ static class Scenes {
 			Ride(Plane("plane", -8, Floor, ("desert-landing", 3f, "landed"), ("desert-take-off", 3f, null)), PlaneSeats);
 			Tappable(Chr("emily", 2), 0);
 			Tappable(Chr("edmond", 0), 0);   // tapped, not walked to: the tap makes the scene busy before its pointer-up
-			Ent<Entity>("lizard", 4, Floor, 1, .5f, spine: true);
-			Ent<Entity>("spider", 20, 20, spine: true);
-			for (int i = 0; i < 5; i++) Tappable(Ent<Entity>("rock (" + i + ")", 5 + 1.5f * i, Floor, 1, .7f), 1.5f).gameObject.tag = "Rock";
-			Alias("lizardAppearRock", Get("rock (2)"));
+			Ent<Entity>("lizard", 4, Floor, 1, .5f, spine: true).GetComponent<Spine.Unity.SkeletonAnimation>().skeleton.Data.AddAnimation("startle", .25f);   // the hop is over before it runs off
+			Ent<Entity>("spider", 20, 20, spine: true).inputEnabled = false;   // shown on a wrong rock, not tapped
+			for (int i = 0; i < 5; i++) Tappable(Ent<Entity>("rock (" + i + ")", 4.8f + i, Floor, .8f, .7f), 1.5f).gameObject.tag = "Rock";
+			Alias("lizardAppearRock", Get("rock (0)"));   // in view of the reveal's camera (4.15, -1.4)
 			for (int i = 0; i < 3; i++) Ent<Entity>("steam (" + i + ")", 0, 0, .5f, .5f).gameObject.tag = "Smoke";
 			Obj("walkToPoint", -2, Floor);
 			Obj("defaultPoint", 4, Floor);
@@ -133,11 +137,17 @@ static class Scenes {
 			Perch("Perch (1)", 2, 5);
 			Perch("Perch (2)", 8, 6);
 			for (int i = 0; i < 4; i++) {
-				// each vine hangs from its pivot; lowered (14 down) it reaches the floor
-				var v = Ent<Vine>("vine (" + i + ")", 0, 0, .6f, 8, Obj(i == 0 ? "PedrosVine" : "VinePivot (" + i + ")", 8 + 6 * i, i == 0 ? 12 : 20).transform);
+				// each vine hangs from its pivot; lowered (14 down) it reaches the floor; Pedro, held 8.2 under his
+				// and let 5 down, lands on it
+				var v = Ent<Vine>("vine (" + i + ")", 0, 0, .6f, 8, Obj(i == 0 ? "PedrosVine" : "VinePivot (" + i + ")", 8 + 6 * i, i == 0 ? 11.2f : 20).transform);
 				v.GetComponent<BoxCollider2D>().offset = new Vector2(0, -4);
 			}
-			for (int i = 1; i <= 3; i++) Ent<Bird>("Polly (" + i + ")", 0, 5).gameObject.tag = "Bird";
+			Perch("Perch (3)", -12, 6);
+			for (int i = 1; i <= 3; i++) {
+				var b = Ent<Bird>("Polly (" + i + ")", 0, 5);
+				b.gameObject.tag = "Bird";
+				b.perch = Get("Perch (" + i + ")");   // PerchLocation stays free for the intro bird
+			}
 			for (int i = 0; i < 2; i++) {
 				var f = Ent<Flower>("flower (" + i + ")", -4 + 20 * i, Floor, 1, 1);
 				f._petals = new List<Petal>();
@@ -146,7 +156,7 @@ static class Scenes {
 			}
 			for (int i = 0; i < 2; i++) Ent<Butterfly>("butterfly (" + i + ")", 4 * i, 3);
 			Ent<Monkey>("HidingMonkey", -6, 5);
-			Obj("MonkeyHangPosition", -6, 8);
+			Obj("MonkeyHangPosition", -8, 8);   // clear of the intro perch
 			for (int i = 0; i < 4; i++) Obj(i == 0 ? "MonkeyHide" : "MonkeyHide (" + i + ")", -10 + 7 * i, 3).tag = "MonkeyHide";
 		});
 
@@ -221,8 +231,10 @@ static class Scenes {
 		toggle.onValueChanged.AddListener(ui.NarrationToggled);
 		Fill(toggle);
 		ui.backButton = Btn(Img("BackButton", cv, 0, 1, 150, -60, 80, 80), ui.BackButtonActivated);
+		ui.backButton.image.rectTransform.pivot = new Vector2(0, 1);   // laid out from its top left, as the menu
 		var menu = Img("Menu", cv, 0, 1, 20, -20, 80, 80).rectTransform;
 		var panel = menu.gameObject.AddComponent(T("ExpandableButtonPanel"));
+		Set(panel, "useUnscaledTime", true);   // it opens while the game is paused
 		Set(panel, "expandIcon", Img("ExpandIcon", menu, 0, 1, 40, -40, 60, 60));
 		Set(panel, "closeIcon", Img("CloseIcon", menu, 0, 1, 40, -40, 60, 60));
 		Set(panel, "buttons", new[] { Btn(Img("HomeButton", menu, 0, 1, 40, -40, 60, 60), ui.HomeButtonActivated).gameObject });
@@ -252,6 +264,7 @@ static class Scenes {
 		Btn(Img("HowToUseButton", about, .5f, .5f, 150, -200, 200, 80), Call(t, "HowToUseActivated"));
 		Btn(Img("UnlockButton", Box("UnlockPage", pages, .5f, .5f, 0, 0, 800, 600), .5f, .5f, 0, 0, 200, 80), Call(t, "UnlockSuccess"));
 		Box("HowToUsePage", pages, .5f, .5f, 0, 0, 800, 600);
+		Set(t, "titleMusic", Clip("titleMusic", 60));   // lasts till start is pressed
 		Fill(t);
 	}
 
@@ -270,7 +283,9 @@ static class Scenes {
 		var m = cv.gameObject.AddComponent(T("MoreApps"));
 		Btn(Img("MoreAppsBackButton", cv, 0, 1, 60, -60, 80, 80), Call(m, "BackButtonActivated"));
 		var list = Box("AdvertList", cv, .5f, .5f, 0, -40, 800, 600);
-		list.gameObject.AddComponent<ScrollRect>().content = Box("Content", list, .5f, 1, 0, 0, 800, 0);
+		var content = Box("Content", list, .5f, 1, 0, 0, 800, 0);
+		content.pivot = new Vector2(.5f, 1);   // grows down from the list's top
+		list.gameObject.AddComponent<ScrollRect>().content = content;
 		var a = list.gameObject.AddComponent<AdvertList>();
 		a.manifestURL = Environment.GetEnvironmentVariable("ADVERTS_MANIFEST_URL") ?? "";
 		a.loading = Box("Loading", list, .5f, .5f, 0, 0, 100, 100).gameObject;

@@ -357,14 +357,15 @@ namespace Lantevan {
 		}
 
 		/// <summary>
-		/// Sets velocity towards target (in parent space); the last step is shortened to land on it.
+		/// One step towards target (in parent space), landing on it when near; a caller that stops
+		/// calling it leaves the entity where it is. Running position tweens are kept.
 		/// </summary>
 		public bool MoveTowards(Vector2 target, float speed) {
 			Vector2 d = target - position;
-			float dt = Time.deltaTime;
+			float step = speed * Time.deltaTime;
 			float dist = d.magnitude;
-			bool arrived = dist <= speed * dt;
-			velocity = !arrived ? d * (speed / dist) : dt > 0 ? d / dt : Vector2.zero;
+			bool arrived = dist <= step;
+			SetPositionInternal(arrived ? target : position + d * (step / dist));
 			return arrived;
 		}
 

@@ -208,10 +208,9 @@ namespace Lantevan {
 
 		int GetChunkIndexForWordIndex(int wordIndex) {
 			int chunkIndex = 0;
-			// A word index past the end yields chunk 0. A tagged first word counts here but not in
-			// GetChunkCount, so the result can be one higher.
+			// A word index past the end yields chunk 0.
 			if (wordIndex < _wordInfo.Count) {
-				for (int i = 0; i <= wordIndex; i++) {
+				for (int i = 1; i <= wordIndex; i++) {
 					if (_wordInfo[i].tags != null) chunkIndex++;
 				}
 			}

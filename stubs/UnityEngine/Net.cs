@@ -22,7 +22,8 @@ namespace UnityEngine {
 				: await _client.GetByteArrayAsync(url));
 		}
 
-		public bool isDone { get { return _task.IsCompleted; } }
+		// Frames here take no time: a poll gives the download a frame's time (1/60 s) first.
+		public bool isDone { get { return ((IAsyncResult)_task).AsyncWaitHandle.WaitOne(16); } }
 		public string error { get { return _task.IsFaulted ? _task.Exception.InnerException.Message : _task.IsCanceled ? "canceled" : null; } }
 		public byte[] bytes { get { return _task.IsCompletedSuccessfully ? _task.Result : null; } }
 		public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }

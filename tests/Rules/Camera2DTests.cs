@@ -14,7 +14,8 @@ public class Camera2DTests {
 		s.camera2d.bounds = new UnityEngine.Rect(-10, -5, 20, 8);
 		Assert.Equal(4, c.orthographicSize, .001f);   // 8 high
 		s.camera2d.position = new Vector2(100, 0);
-		Near(new Vector2(10 - 4 * c.aspect, -1), c.transform.position);
+		Near(new Vector2(10, 0), s.camera2d.position);   // the point is kept in the bounds
+		Near(new Vector2(10 - 4 * c.aspect, -1), c.transform.position);   // and the view too
 	}
 
 	[Fact]

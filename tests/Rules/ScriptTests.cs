@@ -49,9 +49,9 @@ public class ScriptTests {
 		e.Run(new Script().Anim(1, null, .5f).Position(2, 0).Wait().Position(5, 0));
 		Run(.4f);
 		Assert.Equal(0, e.x, .01f);
-		Run(.6f);
-		Assert.Equal(1, e.x, .1f);   // .5 s after its delay
-		Run(.6f);
+		Run(.8f);
+		Assert.Equal(1.4f, e.x, .1f);   // .7 s after its delay
+		Run(.4f);
 		Assert.Equal(5, e.x);   // after the wait, no block: set at once
 	}
 
@@ -91,7 +91,7 @@ public class ScriptTests {
 		Make();
 		var e = Ent<Entity>("e");
 		var f = Ent<Entity>("f");
-		e.Run(new Script().SetBusy(true).Target("f").SetBusy(true).Wait(1).SetBusy(false));
+		e.Run(new Script().SetBusy(true).Target(f).SetBusy(true).Wait(1).SetBusy(false));
 		Engine.Frame();
 		Assert.True(e.busy && f.busy);
 		Run(1.1f);

@@ -12,13 +12,14 @@ public class TweenTests {
 		var got = new List<string>();
 		Tween Add(Tween list, int type, float duration, string name) =>
 			Tween.AddTweenedValue(list, new TweenedFloat(), 0f, 1f, duration, null, 0, type, v => { }, () => got.Add(name));
-		var list = Add(null, 1, 1, "a");
+		var list = Add(null, 2, 2, "d");
+		list = Add(list, 1, 1, "a");
 		list = Add(list, 0, 1, "b");   // type 0 cancels nothing
 		list = Add(list, 1, 2, "c");   // cancels a
 		list = Tween.UpdateTweenList(list, 1);
 		Assert.Equal(new[] { "b" }, got);
 		list = Tween.UpdateTweenList(list, 1);
-		Assert.Equal(new[] { "b", "c" }, got);
+		Assert.Equal(new[] { "b", "c", "d" }, got);
 		Assert.Null(list);
 	}
 
