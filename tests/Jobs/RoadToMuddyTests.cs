@@ -23,6 +23,7 @@ public class RoadToMuddyTests {
 	public void RoadBreaksDownTheRabbitFixesTheCarAndAllFourFlyToTheMap() {
 		Play.Start("road", "wait 0.5", "drag car 0 3");
 		Assert.True(Find<Entity>("car").y > -.2f);   // steered up to the road's top
+		Assert.Equal(GameObject.Find("foreground").transform.position.x, 2 * GameObject.Find("background").transform.position.x, 2);   // the back at half speed
 		Play.Run("wait 8", "tap car", "wait 20", "tap rabbit", "wait 10", "tap plane", "wait 1", "tap plane", "wait 4");
 		Assert.True(Play.Saw("[sound] bonnetOpenSFX"));
 		Assert.Equal(4, Find<Entity>("plane").GetComponentsInChildren<Character>().Length);

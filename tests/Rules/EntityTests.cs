@@ -12,13 +12,14 @@ public class EntityTests {
 	public void CharacterWalksUpASlopeToItsWaypointAndCallsBackOnce() {
 		Make(new Vector2(-10, -2), new Vector2(10, 2));   // the floor is y = x / 5
 		var c = Ent<Character>("c", -5, -1);
-		c.gravity = c.collides = true;
+		c.gravity = c.collides = c.orientateToFloor = true;
 		int calls = 0;
 		Run(.1f);
 		c.WalkTo(new Vector2(3, 5), 5, 0, _ => calls++);
 		Run(.5f);
 		Assert.InRange(c.x, -3f, -2f);   // walking at 5 units a second, not there at once
 		Assert.Equal(c.x / 5, c.y, .02f);
+		Assert.Equal(Mathf.Atan2(1, 5), c.rotation, .001f);   // turned to the slope
 		Run(2);
 		Near(new Vector2(3, .6f), c.worldPosition, .21f);
 		Assert.Equal(1, calls);

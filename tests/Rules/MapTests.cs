@@ -24,7 +24,7 @@ public class MapTests {
 	[Fact]
 	public void DestinationsAreFoundByCaseFreeSceneNameOrUnderAMapPoint() {
 		var map = MakeMap(out var desert);
-		Assert.Same(desert, map.GetDestinationForScene("desert"));
+		Assert.Same(desert, map.GetDestinationForScene("DESERT"));
 		Assert.Null(map.GetDestinationForScene("jungle"));
 		Assert.Same(desert, map.GetDestinationUnderPoint(new Vector2(4, 3.3f)));   // world (6, 3.3)
 		Assert.Null(map.GetDestinationUnderPoint(new Vector2(6, 3)));

@@ -33,12 +33,10 @@ public class ScriptTests {
 		var log = new List<string>();
 		e.Run(new Script().Wait("go").Run(() => log.Add("entity")));
 		s.Run(new Script().Wait("go").Run(() => log.Add("scene")));
-		Engine.Frame();
-		other.Broadcast("stop");
-		Engine.Frame();
+		other.Run(new Script().Broadcast("stop").Wait(.5f).Broadcast("go"));
+		Run(.3f);
 		Assert.Empty(log);
-		other.Broadcast("go");
-		Engine.Frame();
+		Run(.3f);
 		Assert.Equal(2, log.Count);
 	}
 

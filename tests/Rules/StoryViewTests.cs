@@ -62,6 +62,15 @@ public class StoryViewTests {
 	}
 
 	[Fact]
+	public void TurningNarrationOffShowsTheChunkOfTheWordBeingRead() {
+		var v = View(out _);
+		v.SetData(StoryData.Create("Once upon [fire] a time", Clip(3), new[] { 0, .5f, 1, 1.5f }), true);
+		Run(1.6f);
+		v.SetNarrationEnabled(false);
+		Assert.Equal("a time", GameObject.Find("StoryText").GetComponent<Text>().text);
+	}
+
+	[Fact]
 	public void NarrationScrollsANewLineToTheTopWhileTextRemainsBelowAndDragScrollsWhenIdle() {
 		var v = View(out _);
 		var words = string.Join(" ", Enumerable.Repeat("word", 25));   // five lines of five; three show
