@@ -116,7 +116,7 @@ static class Scenes {
 			Tappable(Chr("edmond", 0), 0);   // tapped, not walked to: the tap makes the scene busy before its pointer-up
 			Ent<Entity>("lizard", 4, Floor, 1, .5f, spine: true).GetComponent<Spine.Unity.SkeletonAnimation>().skeleton.Data.AddAnimation("startle", .25f);   // the hop is over before it runs off
 			Ent<Entity>("spider", 20, 20, spine: true).inputEnabled = false;   // shown on a wrong rock, not tapped
-			for (int i = 0; i < 5; i++) Tappable(Ent<Entity>("rock (" + i + ")", 4.8f + i, Floor, .8f, .7f), 1.5f).gameObject.tag = "Rock";
+			for (int i = 0; i < 5; i++) Tappable(Ent<Entity>("rock (" + i + ")", 4.8f + i, Floor, .8f, .7f), 1.5f).gameObject.tag = "Rock";   // between where Emily and Edmond stand
 			Alias("lizardAppearRock", Get("rock (0)"));   // in view of the reveal's camera (4.15, -1.4)
 			for (int i = 0; i < 3; i++) Ent<Entity>("steam (" + i + ")", 0, 0, .5f, .5f).gameObject.tag = "Smoke";
 			Obj("walkToPoint", -2, Floor);
