@@ -38,7 +38,7 @@ static class Program {
 		var rest = line.Substring(w[0].Length).Trim();
 		switch (w[0]) {
 			case "wait":
-				for (int i = (int)System.Math.Round(float.Parse(w[1]) * 60); i > 0; i--) Engine.Frame();
+				for (int i = (int)System.Math.Round(float.Parse(w[1]) * 60); i > 0; i--) Frame();
 				break;
 			case "tap": {
 				var p = w.Length == 3 && float.TryParse(w[1], out var x) && float.TryParse(w[2], out var y) ? new Vector2(x, y) : Where(rest);
@@ -59,20 +59,43 @@ static class Program {
 		}
 	}
 
-	// The centre of the named object's collider (or its position; a UI object's under it), in the world.
+	// A point of the named object's collider where it is the entity on top (its centre first, then a grid
+	// over it), as a finger taps the part that shows; else its centre or position; a UI object's under it.
 	static Vector2 Where(string name) {
 		var g = GameObject.Find(name);
 		if (g == null) throw new ArgumentException("no active object named " + name);
 		var c = g.GetComponent<Collider2D>();
 		if (g.transform is RectTransform && Camera.main != null) return Camera.main.ScreenToWorldPoint(g.transform.position);   // on screen
-		return c != null ? c.bounds.center : g.transform.position;
+		if (c == null) return g.transform.position;
+		var b = c.bounds;
+		var hits = new Collider2D[30];
+		for (int i = -1; i < 25; i++) {
+			var p = i < 0 ? (Vector2)b.center : new Vector2(b.min.x + b.size.x * (i % 5 * 2 + 1) / 10, b.min.y + b.size.y * (i / 5 * 2 + 1) / 10);
+			Entity top = null;
+			for (int k = 0, n = Physics2D.OverlapPointNonAlloc(p, hits); k < n; k++) {
+				var e = hits[k].GetComponent<Entity>();
+				if (e != null && (top == null || top.depth < e.depth)) top = e;
+			}
+			if (top != null && top.gameObject == g) return p;
+		}
+		return b.center;
 	}
 
 	// One frame with the pointer down (or up) over a world point, through the main camera.
 	static void Pointer(Vector2 world, bool down) {
 		var cam = Camera.main;
 		Engine.SetPointer(cam != null ? (Vector2)cam.WorldToScreenPoint(world) : world, down);
+		Frame();
+	}
+
+	static GameObject _fade;
+
+	// One frame; a fade the camera starts (its overlay appearing) is printed, as it would be seen.
+	static void Frame() {
 		Engine.Frame();
+		var f = GameObject.Find("FadeOverlay");
+		if (f != null && f != _fade) Engine.Print("[fade] " + (f.GetComponent<Image>().color.a < 0.5f ? "out" : "in"));
+		_fade = f;
 	}
 
 	static void Click(string name) {
