@@ -46,7 +46,7 @@ public abstract class SceneBase : Scene, IUIDelegate {
         }
 
         _ui = FindObjectOfType<UI>();
-        // Assumes the app's save already exists, which EvdavioWorldApp.Start ensures by creating it
+        // Assumes the app's save already exists, which EvdavioWorldApp.Awake ensures by creating it
         // first.
         _ui.narrationEnabled = save.narrationEnabled;
         _ui.uiDelegate = this;
@@ -219,7 +219,7 @@ public abstract class SceneBase : Scene, IUIDelegate {
                 Vector2 p = target.position + new Vector2(evadeDistance * dir, 0);
                 Vector2 p2 = GetFloorPointUnderPoint(p);
                 if (p2.x == p.x) {
-                    character.WalkTowards(p, walkSpeed * 1.2f, deadZone);
+                    character.WalkTowards(p, walkSpeed * 1.2f, 0.2f);
                     i = 2;
                 } else {
                     dir *= -1;

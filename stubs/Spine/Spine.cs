@@ -61,20 +61,17 @@ namespace Spine {
 		}
 	}
 
+	// The placeholder skeletons' skins hold no set-up attachments: a slot finds none.
 	public class Skin {
-		readonly List<KeyValuePair<int, Attachment>> _attachments = new List<KeyValuePair<int, Attachment>>();
 		public string Name { get; }
 		public Skin(string name) { Name = name; }
-		public void AddAttachment(int slotIndex, Attachment attachment) { _attachments.Add(new KeyValuePair<int, Attachment>(slotIndex, attachment)); }
 
-		public void FindAttachmentsForSlot(int slotIndex, List<Attachment> attachments) {
-			foreach (var a in _attachments) if (a.Key == slotIndex) attachments.Add(a.Value);
-		}
+		public void FindAttachmentsForSlot(int slotIndex, List<Attachment> attachments) { }
 	}
 
 	/// <summary>
 	/// Built by the host: FindAnimation gives any name an animation of defaultDuration unless added with
-	/// AddAnimation. Slots and bones are named with AddSlot / AddBone; defaultSkin holds the set-up attachments.
+	/// AddAnimation. Slots and bones are named with AddSlot / AddBone; defaultSkin is the skin a skeleton starts with.
 	/// </summary>
 	public class SkeletonData {
 		readonly Dictionary<string, Animation> _animations = new Dictionary<string, Animation>();

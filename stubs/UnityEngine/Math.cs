@@ -69,7 +69,6 @@ namespace UnityEngine {
 		internal Vector3 e;
 		public static Quaternion identity => default;
 		public static Quaternion Euler(float x, float y, float z) => new Quaternion { e = new Vector3(x, y, z) };
-		public Vector3 eulerAngles => e;
 	}
 
 	public struct Rect {
@@ -91,9 +90,7 @@ namespace UnityEngine {
 
 	// Only built and handed to Graphics.DrawMesh, which draws nothing.
 	public struct Matrix4x4 {
-		public Vector3 position, scale;
-		public Quaternion rotation;
-		public static Matrix4x4 TRS(Vector3 t, Quaternion r, Vector3 s) => new Matrix4x4 { position = t, rotation = r, scale = s };
+		public static Matrix4x4 TRS(Vector3 t, Quaternion r, Vector3 s) => default;
 	}
 
 	public struct LayerMask {

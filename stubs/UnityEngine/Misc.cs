@@ -45,8 +45,6 @@ namespace UnityEngine {
 
 	public static class Debug {
 		public static void Log(object m) { Engine.Print("[log] " + m); Application.Report(m + "", "", LogType.Log); }
-		public static void LogError(object m) { Engine.Print("[log] error: " + m); Application.Report(m + "", "", LogType.Error); }
-		public static void LogException(Exception e) => Engine.Fail(e);
 		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 		public static void Break() { }
 	}
