@@ -98,9 +98,9 @@ static class Make {
 	}
 
 	// A character (with a seat belt) on the floor under gravity, or placed under parent without it; under an entity it rides
-	// (a Vehicle records the seats).
+	// (a Vehicle records the seats). The grown-ups stand taller than the children, Daddy tallest.
 	public static Character Chr(string name, float x, float y = Floor, Transform parent = null) {
-		var c = Ent<Character>(name, x, y, parent: parent);
+		var c = Ent<Character>(name, x, y, h: name == "daddy" ? 3 : name == "mummy" ? 2.6f : 2, parent: parent);
 		c.seatbelt = Item("seatbelt", "on body");
 		c.gravity = c.collides = c.shadow.enabled = parent == null;
 		var v = parent != null ? parent.GetComponent<Entity>() : null;

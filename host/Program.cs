@@ -5,7 +5,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -42,6 +41,7 @@ static class Program {
 				break;
 			case "tap": {
 				var p = w.Length == 3 && float.TryParse(w[1], out var x) && float.TryParse(w[2], out var y) ? new Vector2(x, y) : Where(rest);
+				if (OffScreen(line, p)) break;
 				Pointer(p, true);
 				Pointer(p, false);
 				break;
@@ -49,6 +49,7 @@ static class Program {
 			case "drag": {
 				var a = Where(string.Join(" ", w, 1, w.Length - 3));
 				var b = new Vector2(float.Parse(w[w.Length - 2]), float.Parse(w[w.Length - 1]));
+				if (OffScreen(line, a, b)) break;
 				for (int i = 0; i <= 30; i++) Pointer(Vector2.Lerp(a, b, i / 30f), true);
 				Pointer(b, false);
 				break;
@@ -59,8 +60,25 @@ static class Program {
 		}
 	}
 
-	// A point of the named object's collider where it is the entity on top (its centre first, then a grid
-	// over it), as a finger taps the part that shows; else its centre or position; a UI object's under it.
+	// A finger is on the screen only: a command at a world point outside the main camera's view does nothing.
+	static bool OffScreen(string line, params Vector2[] world) {
+		foreach (var p in world)
+			if (!OnScreen(p)) {
+				Engine.Print("[host] off screen: " + line);
+				return true;
+			}
+		return false;
+	}
+
+	static Vector2 Screen(Vector2 world) => Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(world) : world;
+
+	static bool OnScreen(Vector2 world) {
+		var s = Screen(world);
+		return s.x >= 0 && s.y >= 0 && s.x <= Engine.screenWidth && s.y <= Engine.screenHeight;
+	}
+
+	// A point of the named object's collider on screen where it is the entity on top (its centre first, then
+	// a grid over it), as a finger taps the part that shows; else its centre or position; a UI object's under it.
 	static Vector2 Where(string name) {
 		var g = GameObject.Find(name);
 		if (g == null) throw new ArgumentException("no active object named " + name);
@@ -76,15 +94,14 @@ static class Program {
 				var e = hits[k].GetComponent<Entity>();
 				if (e != null && (top == null || top.depth < e.depth)) top = e;
 			}
-			if (top != null && top.gameObject == g) return p;
+			if (top != null && top.gameObject == g && OnScreen(p)) return p;
 		}
 		return b.center;
 	}
 
 	// One frame with the pointer down (or up) over a world point, through the main camera.
 	static void Pointer(Vector2 world, bool down) {
-		var cam = Camera.main;
-		Engine.SetPointer(cam != null ? (Vector2)cam.WorldToScreenPoint(world) : world, down);
+		Engine.SetPointer(Screen(world), down);
 		Frame();
 	}
 
@@ -98,7 +115,13 @@ static class Program {
 		_fade = f;
 	}
 
+	// Clicks come from the EventSystem, and none while it is off (or missing).
 	static void Click(string name) {
+		var es = Object.FindObjectOfType<EventSystem>();
+		if (es == null || !es.enabled) {
+			Engine.Print("[host] input off: click " + name);
+			return;
+		}
 		var g = GameObject.Find(name);
 		var b = g != null ? g.GetComponent<Button>() : null;
 		var t = g != null ? g.GetComponent<Toggle>() : null;
@@ -116,7 +139,7 @@ static class Program {
 		if (cam != null) Engine.Print("[look] camera " + V(cam.transform.position) + " size " + cam.orthographicSize.ToString("0.00"));
 		var ui = Object.FindObjectOfType<UI>();
 		if (ui != null && ui.storyView != null) {
-			var text = (Text)typeof(StoryView).GetField("_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui.storyView);
+			var text = GameObject.Find("StoryText")?.GetComponent<Text>();
 			bool shown = ui.storyView.GetComponent<RectTransform>().anchoredPosition.y < 0;
 			Engine.Print("[look] story " + (shown ? "" : "(hidden) ") + (text != null ? text.text.Replace('\n', ' ') : ""));
 		}

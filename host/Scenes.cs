@@ -24,18 +24,22 @@ static class Scenes {
 		Make.Register("ui-title", BuildTitle);
 		Make.Register("ui-more-apps", BuildMoreApps);
 
-		// no main character: taps in the garden pick speakers, they walk nobody
-		World("garden", "GardenScene", () => Chars(-12, 4, "evdavio", "george", "pedro", "emily", "danny", "suzy", "wendy", "edward"), null, "mainCharacter");
+		// no main character: taps in the garden pick speakers, they walk nobody; all stand in the story's view
+		// (the camera beside Evdavio), Pedro on his swing
+		World("garden", "GardenScene", () => {
+			Chars(-17.5f, 1.5f, "pedro", "emily", "danny", "evdavio", "george", "wendy", "suzy", "edward");
+			Get("pedro").GetComponent<Spine.Unity.SkeletonAnimation>().state.SetAnimation(0, "on-swing", true);
+		}, null, "mainCharacter");
 
 		World("bedroom", "BedroomScene", () => {
 			Chr("evdavio", -4);
-			var w = Tappable(Ent<Wardrobe>("wardrobe", 4, Floor, 2, 3), 1.5f);
+			var w = Tappable(Ent<Wardrobe>("wardrobe", .5f, Floor, 2, 3), 1.5f);   // in view of Evdavio, the door in view of the wardrobe
 			w.openDoors = Art(Obj("openDoors", 0, 0, w.transform), 2, 3).gameObject;
 			w.openDoors.SetActive(false);
 			w.closedDoors = Art(Obj("closedDoors", 0, 0, w.transform), 2, 3).gameObject;
 			w.outfits = new[] { Outfit("outfit-basic"), Outfit("outfit-jungle"), Outfit("outfit-snow"), Outfit("outfit-desert") };
-			Tappable(Ent<Entity>("doorOpen", 10, Floor, 2, 3), 1.5f);
-			Tappable(Ent<Entity>("bed", -9, Floor, 3, 1), 1.5f);
+			Tappable(Ent<Entity>("doorOpen", 3.5f, Floor, 2, 3), 1.5f);
+			Tappable(Ent<Entity>("bed", -5, Floor, 3, 1), 1.5f);
 			var d = Overlay("dressingUp");
 			d.gameObject.AddComponent<DressingUp>();
 			d.gameObject.SetActive(false);
@@ -43,7 +47,7 @@ static class Scenes {
 
 		World("home", "HomeScene", () => {
 			Chars(-8, 3, "evdavio", "george");
-			var car = Tappable(Ent<Car>("car", 5, Floor, 4, 2), 2.5f);
+			var car = Tappable(Ent<Car>("car", -1, Floor, 4, 2), 2.5f);   // in view of Evdavio
 			Clips(car.gameObject, ("drive-away", 2f, null));
 		});
 
@@ -94,11 +98,12 @@ static class Scenes {
 			Ride(car, CarSeats);
 			foreach (var (n, _, _) in CarSeats) ((Behaviour)Get(n).AddComponent(DepthSort)).enabled = false;
 			foreach (var n in new[] { "evdavioSplat", "daddySplat", "mummySplat", "georgeSplat" }) Ent<Entity>(n, -12, Floor, spine: true);
-			Ent<Entity>("lizard", -9, Floor, 1, .5f, spine: true);
-			Ent<Entity>("monkey", 12, 3, spine: true);
+			// each animal comes out in view of its puddle's camera and of the next one's
+			Ent<Entity>("lizard", -7, Floor, 1, .5f, spine: true);
+			Ent<Entity>("monkey", 14, 3, spine: true);
 			Ent<Entity>("penguin", 31.5f, Floor, spine: true);
 			Ent<Bird>("bird", 2, 4).perch = Obj("perch", 2, 4);
-			Obj("birdPerch", 5, 1);
+			Obj("birdPerch", 7, 1);
 			for (int i = 0; i < 5; i++) Ent<Entity>("muddy puddle (" + i + ")", -12 + 8 * i, Floor, 3, .5f).gameObject.tag = "Puddle";
 			var end = Overlay("EndCard");
 			end.gameObject.AddComponent<CanvasGroup>();
@@ -116,11 +121,11 @@ static class Scenes {
 			Tappable(Chr("edmond", 0), 0);   // tapped, not walked to: the tap makes the scene busy before its pointer-up
 			Ent<Entity>("lizard", 4, Floor, 1, .5f, spine: true).GetComponent<Spine.Unity.SkeletonAnimation>().skeleton.Data.AddAnimation("startle", .25f);   // the hop is over before it runs off
 			Ent<Entity>("spider", 20, 20, spine: true).inputEnabled = false;   // shown on a wrong rock, not tapped
-			for (int i = 0; i < 5; i++) Tappable(Ent<Entity>("rock (" + i + ")", 4.8f + i, Floor, .8f, .7f), 1.5f).gameObject.tag = "Rock";   // between where Emily and Edmond stand
+			for (int i = 0; i < 5; i++) Tappable(Ent<Entity>("rock (" + i + ")", 6.2f + .9f * i, Floor, .8f, .7f), 1.5f).gameObject.tag = "Rock";   // between where Emily and Edmond stand
 			Alias("lizardAppearRock", Get("rock (0)"));   // in view of the reveal's camera (4.15, -1.4)
 			for (int i = 0; i < 3; i++) Ent<Entity>("steam (" + i + ")", 0, 0, .5f, .5f).gameObject.tag = "Smoke";
 			Obj("walkToPoint", -2, Floor);
-			Obj("defaultPoint", 4, Floor);
+			Obj("defaultPoint", 5.5f, Floor);   // Emily's place in the missions; Evdavio's, 3.5 to her left, in the camera's view
 			Obj("camPositionMeeting", 1, 0);
 		});
 
@@ -133,23 +138,24 @@ static class Scenes {
 			Perch("perch on Pedro", 0, 2.2f, pedro.transform);
 			Perch("perch on Daddy", 0, 2.2f, Get("daddy").transform);
 			Perch("perch on plane", 1, 2, plane.transform);
-			Perch("PerchLocation", -6, 3);
-			Perch("Perch (1)", 2, 5);
-			Perch("Perch (2)", 8, 6);
+			// the free perches and the monkey's hides low, in the camera's view of Evdavio beside Pedro
+			Perch("PerchLocation", -2, .5f);
+			Perch("Perch (1)", 2, .5f);
+			Perch("Perch (2)", 8, .5f);
 			for (int i = 0; i < 4; i++) {
 				// each vine hangs from its pivot; lowered (14 down) it reaches the floor; Pedro, held 8.2 under his
-				// and let 5 down, lands on it
-				var v = Ent<Vine>("vine (" + i + ")", 0, 0, .6f, 8, Obj(i == 0 ? "PedrosVine" : "VinePivot (" + i + ")", 8 + 6 * i, i == 0 ? 11.2f : 20).transform);
+				// and let 5 down, lands on it; the first of the others is in view of Evdavio beside Pedro
+				var v = Ent<Vine>("vine (" + i + ")", 0, 0, .6f, 8, Obj(i == 0 ? "PedrosVine" : "VinePivot (" + i + ")", i == 0 ? 8 : 1 + 5 * i, i == 0 ? 11.2f : 20).transform);
 				v.GetComponent<BoxCollider2D>().offset = new Vector2(0, -4);
 			}
-			Perch("Perch (3)", -12, 6);
+			Perch("Perch (3)", 5, .5f);
 			for (int i = 1; i <= 3; i++) {
 				var b = Ent<Bird>("Polly (" + i + ")", 0, 5);
 				b.gameObject.tag = "Bird";
 				b.perch = Get("Perch (" + i + ")");   // PerchLocation stays free for the intro bird
 			}
 			for (int i = 0; i < 2; i++) {
-				var f = Ent<Flower>("flower (" + i + ")", -4 + 20 * i, Floor, 1, 1);
+				var f = Ent<Flower>("flower (" + i + ")", -10 + 26 * i, Floor, 1, 1);   // the first in view of the plane
 				f._petals = new List<Petal>();
 				for (int j = 0; j < 3; j++) Ent<Petal>("petal (" + i + "." + j + ")", 0, 0, .5f, 1, f.transform);
 				Art(Obj("Rose", 0, 0, f.transform), .5f, .5f);
@@ -157,7 +163,7 @@ static class Scenes {
 			for (int i = 0; i < 2; i++) Ent<Butterfly>("butterfly (" + i + ")", 4 * i, 3);
 			Ent<Monkey>("HidingMonkey", -6, 5);
 			Obj("MonkeyHangPosition", -8, 8);   // clear of the intro perch
-			for (int i = 0; i < 4; i++) Obj(i == 0 ? "MonkeyHide" : "MonkeyHide (" + i + ")", -10 + 7 * i, 3).tag = "MonkeyHide";
+			for (int i = 0; i < 4; i++) Obj(i == 0 ? "MonkeyHide" : "MonkeyHide (" + i + ")", -1 + 2 * i, -.5f).tag = "MonkeyHide";
 		});
 
 		World("mountain", "MountainScene", () => {
@@ -168,19 +174,19 @@ static class Scenes {
 			Obj("walkToPoint", 3, Floor);
 			var clouds = Obj("cloudRoot", 0, 8);
 			for (int i = 0; i < 3; i++) Art(Obj("cloud (" + i + ")", -20 + 15 * i, 0, clouds.transform), 3, 1.5f);
-			Art(Obj("sun", 8, 9), 1.5f, 1.5f, .5f);
+			Art(Obj("sun", 8.5f, 3.5f), 1.5f, 1.5f, .5f);   // the sun, the clouds, the perches and the birds in view of the bird watching
 			var dark = Img("Darken", Overlay("DarkenOverlay"), .5f, .5f, 0, 0, 1024, 768);
 			dark.color = new Color(0, 0, 0, 0);
 			Alias("darkenSceneOverlay", dark.gameObject);
 			for (int i = 0; i < 2; i++) Art(Obj("tree (" + i + ")", -12 + 26 * i, Floor), 2, 4).gameObject.tag = "TreePivot";
-			for (int i = 0; i < 3; i++) Perch("Perch (" + i + ")", -5 + 6 * i, 6.5f);
-			for (int i = 0; i < 2; i++) Ent<Bird>("bird (" + i + ")", -4 + 8 * i, 6).perchingBird = false;   // flying until tapped
+			for (int i = 0; i < 3; i++) Perch("Perch (" + i + ")", -3 + 5 * i, 4);
+			for (int i = 0; i < 2; i++) Ent<Bird>("bird (" + i + ")", -4 + 8 * i, 3.5f).perchingBird = false;   // flying until tapped
 		}, s => {
 			var m = (MountainScene)s;
 			m.mainCharacter = null;   // set by the scene once the family is out of the plane
 			for (int i = 0; i < 3; i++) {
 				m.draggableClouds[i].draggable = true;
-				m.draggableClouds[i].position = new Vector2(-6 + 6 * i, 7);
+				m.draggableClouds[i].position = new Vector2(-6 + 6 * i, 5.5f);
 				m._hikePositions[i].transform.position = new Vector3(-8, .5f + 1.5f * i);
 				m._rocks[i].AddComponent<Rigidbody2D>();
 				Art(m._rocks[i], .3f, .3f, .5f);
@@ -195,12 +201,12 @@ static class Scenes {
 			var ev = Chr("evdavio", -1.46f, .63f, plane.transform);
 			((Behaviour)ev.gameObject.AddComponent(DepthSort)).enabled = false;
 			Alias("evdavioDepthSort", ev.gameObject);
-			Chr("suzy", 9);
+			Chr("suzy", 5);   // Suzy, her intro place and the camera's follow object put both in the camera's zoomed view
 			Tappable(Ent<Entity>("hole", 6.5f, Floor, 3, 1), 0);
 			for (int i = 0; i < 3; i++) Tappable(Ent(T("Penguin"), i == 0 ? "Penguin" : "Penguin (" + i + ")", new[] { 1, 3, 11.5f }[i], -2.5f - .3f * i), 0);   // away from the hole
 			Ent<Entity>("waterSplash", 0, 0, spine: true);
-			Obj("suzyIntroPos", -4, Floor);
-			Obj("cameraFollowObject", 2, 0);
+			Obj("suzyIntroPos", 2, Floor);
+			Obj("cameraFollowObject", 4, 0);
 			Obj("evdavioAtHolePosition", 4, Floor);
 		}, s => Set(s, "suzyClothes", new List<WearableItemData> { Item("suzyHat", "headwear") }), "suzyClothes");
 
@@ -274,8 +280,8 @@ static class Scenes {
 		return i.gameObject.AddComponent<EntityUI>();
 	}
 
-	// More apps (loaded on its own): the back button and the advert list with two bundled adverts; the
-	// manifest URL comes from ADVERTS_MANIFEST_URL.
+	// More apps (loaded on its own): the back button, the advert list with two bundled adverts (the manifest
+	// URL comes from ADVERTS_MANIFEST_URL) and an EventSystem.
 	static void BuildMoreApps() {
 		App();
 		Cam();
@@ -291,6 +297,7 @@ static class Scenes {
 		a.loading = Box("Loading", list, .5f, .5f, 0, 0, 100, 100).gameObject;
 		a.loading.SetActive(false);
 		a.defaultAdverts = new[] { Advert(1), Advert(2) };
+		Obj("EventSystem").AddComponent<EventSystem>();
 	}
 
 	static AdvertList.Advert Advert(int i) => new AdvertList.Advert {

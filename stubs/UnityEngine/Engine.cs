@@ -122,7 +122,7 @@ namespace StandIn {
 			Input.Advance();
 			Application.Reset();
 			AudioListener.pause = false;
-			UnityEngine.Random.rng = new System.Random(1);
+			UnityEngine.Random.rng = new System.Random();
 		}
 	}
 }

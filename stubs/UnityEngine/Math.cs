@@ -138,7 +138,7 @@ namespace UnityEngine {
 	}
 
 	public static class Random {
-		internal static System.Random rng = new System.Random(1);
+		internal static System.Random rng = new System.Random();
 		public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
 		public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
 	}

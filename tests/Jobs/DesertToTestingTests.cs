@@ -11,7 +11,18 @@ public class DesertToTestingTests {
 	static Entity[] Penguins => Object.FindObjectsOfType<Entity>().Where(e => e.GetType().Name == "Penguin").ToArray();
 	static Spine.Attachment Hat(Component c) => c.GetComponent<SkeletonAnimation>().skeleton.FindSlot("headwear").attachment;
 
-	static void Tap(Entity e, float dx = 0, float dy = .3f) => Play.Run("tap " + (e.x + dx) + " " + (e.y + dy), "wait 0.1");
+	static void Tap(Entity e) => Play.Run("tap " + e.name, "wait 0.1");
+
+	static bool Seen(Component c) {
+		var s = Camera.main.WorldToScreenPoint(c.GetComponent<Collider2D>().bounds.center);
+		return s.x > 50 && s.y > 50 && s.x < 974 && s.y < 718;   // well in view
+	}
+
+	// As a finger would: waits till the middle of the named entity shows, then taps it.
+	static void TapSeen(string name) {
+		for (int i = 0; i < 60 && !Seen(E(name)); i++) Play.Run("wait 0.1");
+		Play.Run("tap " + name);
+	}
 
 	static void Until(string text, params string[] each) {
 		for (int i = 0; i < 20 && !Play.Saw(text); i++) Play.Run(each);
@@ -29,9 +40,8 @@ public class DesertToTestingTests {
 		Play.Run("wait 7");
 		Assert.Equal(wrong.x, E("spider").x);
 		Assert.Equal(1, Count("[text] StoryText: narrNoLizards"));
-		for (int i = 0; i < 3; i++) {   // each find: the rock the lizard hides under, on the side away from Evdavio
-			var r = rocks.First(k => k.x == lizard.x);
-			Tap(r, r.x > E("evdavio").x ? .35f : -.35f);
+		for (int i = 0; i < 3; i++) {   // each find: the rock the lizard hides under
+			Tap(rocks.First(k => k.x == lizard.x));
 			Play.Run("wait 10");
 		}
 		Assert.True(Play.Saw("narrfoundLizards"));
@@ -49,10 +59,17 @@ public class DesertToTestingTests {
 		Assert.True(Play.Saw("pedrosMonkeyGotTwo"));
 		Play.Run("wait 4", "tap pedro", "wait 8", "tap Polly (2)", "wait 0.3", "tap Polly (2)", "wait 4");   // the second tap: a busy bird
 		Assert.Equal(1, Count("[anim] Polly (2): flap"));
-		Until("pedrosParrotComplete", "tap Polly (1)", "wait 4", "tap Polly (3)", "wait 4");
-		Play.Run("wait 4", "tap pedro", "wait 8", "tap vine (1)", "wait 4", "tap vine (2)", "wait 2");
+		for (int i = 0; i < 20 && !Play.Saw("pedrosParrotComplete"); i++) {   // a bird in view, else a walk left to the plane's perches
+			var bird = Object.FindObjectsOfType<Bird>().FirstOrDefault(b => !b.busy && Seen(b));
+			Play.Run(bird != null ? "tap " + bird.name : "tap " + (Camera.main.transform.position.x - 6) + " -2", "wait 4");
+		}
+		Assert.True(Play.Saw("pedrosParrotComplete"));
+		Play.Run("wait 4", "tap pedro", "wait 8", "tap vine (1)", "wait 4");
+		TapSeen("vine (2)");
+		Play.Run("wait 2");
 		Assert.Same(E("vine (2)").transform, E("evdavio").transform.parent);
-		Play.Run("tap evdavio", "wait 16", "tap petal (0.1)", "wait 1");   // lets go; a petal bursts on the way
+		TapSeen("evdavio");   // lets go
+		Play.Run("wait 16", "tap petal (0.1)", "wait 1");   // a petal bursts on the way
 		Assert.True(Play.Saw("pedrosVineComplete") && Play.Saw("[sound] puffSFX"));
 		Play.Run("tap plane", "wait 20");
 		Assert.True(Play.Saw("[anim] plane: Exit") && Play.Saw("[scene] load map"));
@@ -66,12 +83,17 @@ public class DesertToTestingTests {
 		Assert.True(m._rocks.All(r => r.activeSelf && r.GetComponent<Rigidbody2D>().velocity.y != 0));
 		Play.Run("wait 1.5", "tap daddydog", "wait 1.5", "tap daddydog", "wait 20", "tap danny", "wait 8", "tap evdavio", "wait 10");
 		Assert.True(Play.Saw("narrEvdavioEcho") && Play.Saw("narrBirdIntro"));
-		Play.Run("tap bird (0)", "wait 0.2", "tap bird (0)", "wait 4", "tap bird (1)", "wait 4", "tap bird (0)", "wait 6");
+		TapSeen("bird (0)");
+		Play.Run("wait 0.2", "tap bird (0)", "wait 4");   // the second: a busy bird
+		TapSeen("bird (1)");
+		Play.Run("wait 4");
+		TapSeen("bird (0)");
+		Play.Run("wait 6");
 		Assert.Equal(3, Count("[sound] squawkSFX"));   // one loop each
 		Assert.True(Play.Saw("narrBirdThree"));
-		Play.Run("drag draggableClouds (2) 8 9");
+		Play.Run("drag draggableClouds (2) 8.5 4.5");
 		Assert.True(m.darkenSceneOverlay.color.a > .2f);
-		Play.Run("tap george", "wait 6", "tap plane", "wait 4");
+		Play.Run("tap daddy", "wait 6", "tap plane", "wait 4");
 		Assert.Equal(4, E("plane").GetComponentsInChildren<Character>().Length);
 		Play.Run("wait 8");
 		Assert.True(Play.Saw("[anim] plane: mountain-take-off") && Play.Saw("[scene] load map"));
@@ -84,14 +106,14 @@ public class DesertToTestingTests {
 		Until("enoughPenguins", "tap hole", "wait 2");
 		Assert.Equal(8, Penguins.Length);
 		Play.Run("wait 9", "tap suzy", "wait 5");
-		for (int i = 0; i < 9 && !Play.Saw("perfectNumberOfPenguins"); i++) {
-			Tap(Penguins.First(e => !e.busy));
-			Play.Run("wait 2");
+		for (int i = 0; i < 9 && !Play.Saw("perfectNumberOfPenguins"); i++) {   // a penguin in view
+			var seen = Penguins.FirstOrDefault(e => !e.busy && Seen(e));
+			Play.Run(seen != null ? "tap " + seen.name : "wait 0.1", "wait 2");
 		}
 		Assert.Equal(5, Penguins.Length);
 		Play.Run("wait 3", "tap suzy", "wait 5");
 		var p = Penguins.Single(e => Hat(e) != null);
-		Tap(p, 0, .5f);
+		Tap(p);
 		Play.Run("wait 2");
 		Assert.Null(Hat(p));
 		Assert.Contains(E("suzy").GetComponent<Character>().wornItems, i => i.name == "suzyHat");

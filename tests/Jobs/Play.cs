@@ -19,7 +19,7 @@ static class Play {
 
 	public static List<string> Run(params string[] commands) {
 		foreach (var c in commands) Program.Command(c);
-		Assert.DoesNotContain(lines, l => l.StartsWith("Exception"));
+		Assert.DoesNotContain(lines, l => l.StartsWith("Exception") || l.StartsWith("[host]"));   // every command as a finger makes it
 		return lines;
 	}
 

@@ -58,9 +58,9 @@ public class RoadToMuddyTests {
 		Map("snow", "desert", "jungle", "mountain", "snow");
 		Play.Run("wait 1", "tap road-end");
 		Until("road-end");
-		Play.Run("wait 1", "tap rabbit", "wait 4");   // a tap while the plane lands: nothing
+		Play.Run("wait 1", "tap evdavio", "wait 4");   // a tap while the plane lands: nothing
 		Assert.True(Play.Saw("goHomeStory") && !Play.Saw("fly-by") && !Play.Saw("Around"));
-		Play.Run("tap rabbit", "wait 6", "tap mummy", "wait 8", "tap -3.2 -0.5", "wait 3");
+		Play.Run("tap rabbit", "wait 6", "tap mummy", "wait 8", "tap car", "wait 3");
 		Assert.True(Play.Saw("narrAroundTheWorld") && Play.Saw("narrFixed") && Play.Saw("[anim] rabbit: wave"));
 		Assert.Equal(4, Find<Car>("car").GetComponentsInChildren<Character>().Length);
 		Play.Run("wait 5");
@@ -72,8 +72,8 @@ public class RoadToMuddyTests {
 		Play.Start("muddy", "wait 9", "tap evdavio", "wait 1");   // Evdavio before Daddy: nothing
 		Assert.False(Play.Saw("MuddyPuddles"));
 		Play.Run("tap daddy", "wait 4", "tap evdavio", "wait 8");
-		for (int i = 1; i < 5; i++) Play.Run("tap muddy puddle (" + i + ")", "wait 5");
-		Play.Run("tap lizard", "tap bird", "tap monkey", "wait 1");
+		var animals = new[] { "lizard", "bird", "monkey" };
+		for (int i = 1; i < 5; i++) Play.Run("tap muddy puddle (" + i + ")", "wait 5", i < 4 ? "tap " + animals[i - 1] : "wait 1");
 		Assert.Equal(1, Find<CanvasGroup>("EndCard").alpha);
 		Assert.True(Play.Saw("lizardSFX") && Play.Saw("squawkSFX") && Play.Saw("monkeySFX") && Play.Saw("[anim] penguin: squawk"));
 		Assert.True(Play.Saw("[anim] evdavio: laugh-fall"));

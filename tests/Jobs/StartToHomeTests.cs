@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using Lantevan;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -31,12 +32,14 @@ public class StartToHomeTests {
 	public void TitleDropsInWavesSwitchesInfoPagesAndStartDismissesIt() {
 		Play.Start("garden", "wait 0.2");
 		float logoY = Find("Logo").transform.position.y;
-		Play.Run("wait 4.5", "tap 0 3");   // a tap on nothing
+		Play.Run("wait 4.5", "tap -26 3");   // a tap on nothing
 		Assert.True(Find("Logo").transform.position.y < logoY);
 		Assert.Equal(1, Find("StartButton").transform.localScale.x, 3);
 		Assert.Equal(2, Play.lines.Count(l => l == "[anim] evdavio: attention"));
 		Assert.Equal(2, Play.lines.Count(l => l == "[anim] george: jump"));
-		Play.Run("click InfoButton", "click MoreAppsButton");
+		Play.Run("click InfoButton");
+		Assert.False(Object.FindObjectOfType<EventSystem>().enabled);   // no clicks while the panel slides in
+		Play.Run("wait 0.5", "click MoreAppsButton");
 		Assert.NotNull(Find("UnlockPage"));
 		Play.Run("click InfoBackButton", "click HowToUseButton");
 		Assert.True(Find("HowToUsePage") != null && Find("AboutPage") == null);
@@ -52,7 +55,7 @@ public class StartToHomeTests {
 
 	[Fact]
 	public void GardenSpeakersTellTheirStoriesWendyFirstThenTheEndingFadesToTheBedroom() {
-		Play.Start("garden", "wait 1", "click StartButton", "wait 6", "tap evdavio", "tap pedro", "wait 1");
+		Play.Start("garden", "wait 2", "click StartButton", "wait 6", "tap evdavio", "tap pedro", "wait 1");
 		Assert.False(Play.Saw("evdavioData01") || Play.Saw("pedroData01"));
 		Play.Run("tap wendy", "wait 0.5", "tap wendy", "wait 4");   // the second tap: she is busy
 		Assert.Single(Play.lines, "[text] StoryText: wendyData01");
@@ -73,7 +76,7 @@ public class StartToHomeTests {
 
 	static Image[] Adverts() => Find("AdvertList").GetComponent<ScrollRect>().content.GetComponentsInChildren<Image>();
 
-	static void Unlock() => Play.Run("wait 2", "click InfoButton", "click MoreAppsButton", "click UnlockButton", "wait 1.5");
+	static void Unlock() => Play.Run("wait 2", "click InfoButton", "wait 0.5", "click MoreAppsButton", "click UnlockButton", "wait 1.5");
 
 	[Fact]
 	public void MoreAppsShowsTheBundledAdvertsOrTheDownloadedOnesOpensTheTappedOneAndGoesBack() {
@@ -129,8 +132,8 @@ public class StartToHomeTests {
 		Assert.Null(Chr("evdavio").transform.parent);
 		var car = Find("car").GetComponent<Entity>();
 		var scale = car.scale;
-		Play.Run("tap 2 -2", "wait 3");
-		Assert.True(Chr("george").x > -4);
+		Play.Run("tap -4 -2", "wait 3");   // Evdavio stops beside George, who steps aside
+		Assert.True(System.Math.Abs(Chr("george").x - Chr("evdavio").x) > 3);
 		Assert.NotEqual(scale, car.scale);
 		Play.Run("tap car", "wait 4");
 		foreach (var n in new[] { "evdavio", "george" }) {
