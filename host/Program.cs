@@ -82,6 +82,10 @@ static class Program {
 	static Vector2 Where(string name) {
 		var g = GameObject.Find(name);
 		if (g == null) throw new ArgumentException("no active object named " + name);
+		return Where(g);
+	}
+
+	internal static Vector2 Where(GameObject g) {
 		var c = g.GetComponent<Collider2D>();
 		if (g.transform is RectTransform && Camera.main != null) return Camera.main.ScreenToWorldPoint(g.transform.position);   // on screen
 		if (c == null) return g.transform.position;

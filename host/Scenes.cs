@@ -201,7 +201,7 @@ static class Scenes {
 			var ev = Chr("evdavio", -1.46f, .63f, plane.transform);
 			((Behaviour)ev.gameObject.AddComponent(DepthSort)).enabled = false;
 			Alias("evdavioDepthSort", ev.gameObject);
-			Chr("suzy", 5);   // Suzy, her intro place and the camera's follow object put both in the camera's zoomed view
+			Chr("suzy", 5);   // in the zoomed view of the camera's follow object, as is her intro place
 			Tappable(Ent<Entity>("hole", 6.5f, Floor, 3, 1), 0);
 			for (int i = 0; i < 3; i++) Tappable(Ent(T("Penguin"), i == 0 ? "Penguin" : "Penguin (" + i + ")", new[] { 1, 3, 11.5f }[i], -2.5f - .3f * i), 0);   // away from the hole
 			Ent<Entity>("waterSplash", 0, 0, spine: true);

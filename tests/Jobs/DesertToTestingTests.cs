@@ -11,7 +11,11 @@ public class DesertToTestingTests {
 	static Entity[] Penguins => Object.FindObjectsOfType<Entity>().Where(e => e.GetType().Name == "Penguin").ToArray();
 	static Spine.Attachment Hat(Component c) => c.GetComponent<SkeletonAnimation>().skeleton.FindSlot("headwear").attachment;
 
-	static void Tap(Entity e) => Play.Run("tap " + e.name, "wait 0.1");
+	// On the part of e that shows (the pool's penguins share a name).
+	static void Tap(Entity e) {
+		var p = Program.Where(e.gameObject);
+		Play.Run("tap " + p.x + " " + p.y, "wait 0.1");
+	}
 
 	static bool Seen(Component c) {
 		var s = Camera.main.WorldToScreenPoint(c.GetComponent<Collider2D>().bounds.center);
@@ -108,7 +112,8 @@ public class DesertToTestingTests {
 		Play.Run("wait 9", "tap suzy", "wait 5");
 		for (int i = 0; i < 9 && !Play.Saw("perfectNumberOfPenguins"); i++) {   // a penguin in view
 			var seen = Penguins.FirstOrDefault(e => !e.busy && Seen(e));
-			Play.Run(seen != null ? "tap " + seen.name : "wait 0.1", "wait 2");
+			if (seen != null) Tap(seen);
+			Play.Run("wait 2");
 		}
 		Assert.Equal(5, Penguins.Length);
 		Play.Run("wait 3", "tap suzy", "wait 5");
