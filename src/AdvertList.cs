@@ -88,7 +88,10 @@ public class AdvertList : MonoBehaviour
 			Image[] images = _images;
 			foreach (Image image in images)
 			{
-				UnityEngine.Object.Destroy(image.gameObject);
+				if (image != null)
+				{
+					UnityEngine.Object.Destroy(image.gameObject);
+				}
 			}
 		}
 		// Slots for adverts with no texture stay null; Layout skips them.

@@ -197,8 +197,7 @@ public class Bird : Entity
 			// One full circle of radius 1.5 takes tS = 1 s. The centre is 1.5 below the start, so
 			// the loop begins and ends at the starting point. flipX reverses the direction.
 			if (timeInState > tS) {
-				// finishedLoop must be set by Loop's caller; it is called without a null check.
-				finishedLoop();
+				if (finishedLoop != null) finishedLoop();
 				state = 0;
 			}
 			else {

@@ -39,12 +39,13 @@ public class Butterfly : Entity
 	{
 		// The flower being left is shown again before a new one is picked.
 		flower.gameObject.SetActive(true);
-		flower = GetFlower(string.Empty);
-		if (flower == null)
+		Flower next = GetFlower(string.Empty);
+		// With no free flower the butterfly stays on the one it has.
+		if (next == null)
 		{
-			flower.gameObject.SetActive(false);
 			return;
 		}
+		flower = next;
 
 		state = FLYING;
 	}

@@ -106,11 +106,11 @@ public class DressingUp : MonoBehaviour
     
     /// <summary>
     /// Spreads icons over a half circle from angle 0 to pi. With 5 icons the step is pi/4, so icon
-    /// 2 sits at origin + (0, 250). A single icon divides by zero.
+    /// 2 sits at origin + (0, 250). A single icon sits at angle 0.
     /// </summary>
     Vector2 GetPosForItem(int i, float radius, Vector2 origin, float scaleY)
     {
-        float angle = (Mathf.PI / (_itemRects.Count - 1)) * i;
+        float angle = (Mathf.PI / Mathf.Max(1, _itemRects.Count - 1)) * i;
 
         return origin + new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius * scaleY);
     }

@@ -54,6 +54,7 @@ public class EvdavioWorldSave
                     // New items are stored as clones, so the caller's list is never held.
                     // Duplicate names in the value list may be cloned again.
                     WearableItemData clone = UnityEngine.Object.Instantiate(value[i]);
+                    clone.name = value[i].name;
                     _evdavioOutfit.Add(clone);
                 }
             }

@@ -77,6 +77,7 @@ public class Flower : Entity
 		int p = 0;
 		float trueAngle = -30;
 		state = BUD;
+		_petals.Clear();
 
 		// Petals are fanned out from -30 degrees in 50-degree steps; the Rose child keeps -30 and
 		// is drawn one layer above the petals.
@@ -97,7 +98,7 @@ public class Flower : Entity
 			}
 			else
 			{
-				// Every call appends the petals again, so _petals grows on each reset.
+				// The list is rebuilt from the children on each reset.
 				_petals.Add(t.gameObject.GetComponent<Petal>());
 				_petals[p].Tapped = PetalActivated;
 				_petals[p].depth = orderInLayer;

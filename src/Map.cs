@@ -99,6 +99,7 @@ public class Map : Entity {
         // Only the first input is tracked, until it leaves the map.
         if (_activeInput == -1) {
             _activeInput = input.index;
+            _inputLocation = WorldToLocal(input.worldPosition);
         }
     }
 

@@ -70,7 +70,7 @@ public class MountainScene : SceneBase
 	private Character[] _family;
 	public Character mountainEvdavio01;
 	public Character mountainEvdavio02;
-	private GameObject[] _clouds;
+	private GameObject[] _clouds = new GameObject[0];
 	private GameObject[] _treePivots;
 	private GameObject[] _perches;
 	private Bird _bird;
@@ -411,7 +411,7 @@ public class MountainScene : SceneBase
 			// The index advances even when HitRock returns early because the climber is busy.
 			hikePositionIndex++;
 		}
-		else if ( input.entity == _evdavio && !_evdavio.busy )
+		else if ( input.entity == _evdavio && !_evdavio.busy && state != STATE_TIME_TO_GO_HOME )
 		{
 			if ( state == STATE_WAIT_FOR_DANNY_TAP )
 			{

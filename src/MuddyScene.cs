@@ -324,6 +324,8 @@ public class MuddyScene : SceneBase
                     // The state switches right away so that a second tap on Evdavio during the 2 s
                     // delay does not start another walk.
                     state = STATE_MUDDY_PUDDLING;
+                    // The walk ends in the first puddle, so a tap on it can't jump in early.
+                    _puddles[0].inputEnabled = false;
 
                     // Frees Daddy so he can jump later. JumpInPuddle returns early for any busy
                     // character.

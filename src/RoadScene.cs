@@ -642,8 +642,6 @@ public class RoadScene : SceneBase
 
         state = STATE_TAKING_OFF;
 
-        var duration = PresentStory(roadEnding);
-
         // plane
         Run(new Script()
             .RunWaitable(() =>

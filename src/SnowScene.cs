@@ -674,9 +674,9 @@ internal class SnowScene : SceneBase
 				DespawnPenguin(penguin, hole);
 			}
 		}
-		// The cull ends at exactly five active penguins; EndPenguinCull's busy check stops the
+		// The cull ends at five or fewer active penguins; EndPenguinCull's busy check stops the
 		// story from starting again each frame.
-		if (GetActivePenguinCount() == 5)
+		if (GetActivePenguinCount() <= 5)
 		{
 			EndPenguinCull();
 		}

@@ -221,7 +221,10 @@ public class UI : MonoBehaviour, IUIDelegate
         }
         else
         {
-            // With no data or view the promise resolves at once so callers never wait.
+            // With no data or view the promise resolves at once so callers never wait, and a
+            // story still showing is hidden.
+            _currentStoryData = null;
+            SetStoryBoxVisible(false, true);
             _storyPromise.Resolve(data);
         }
 

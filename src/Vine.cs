@@ -65,8 +65,8 @@ public class Vine : Entity {
 
     public void Mount(Character character) {
 
-        // A non-null character cannot replace one already on the vine.
-        if (_activator != null && character != null) {
+        // Without a character nothing mounts, and no character replaces one already on the vine.
+        if (_activator != null || character == null) {
             // Vine is already being activated by another character
             return;
         }

@@ -73,8 +73,9 @@ public class DesertToTestingTests {
 		Play.Run("wait 2");
 		Assert.Same(E("vine (2)").transform, E("evdavio").transform.parent);
 		TapSeen("evdavio");   // lets go
-		Play.Run("wait 16", "tap petal (0.1)", "wait 1");   // a petal bursts on the way
+		Play.Run("wait 16", "tap petal (0.1)", "wait 4");   // a petal bursts on the way, then is a bud again
 		Assert.True(Play.Saw("pedrosVineComplete") && Play.Saw("[sound] puffSFX"));
+		Assert.Equal(3, E("flower (0)").GetComponent<Flower>()._petals.Count);
 		Play.Run("tap plane", "wait 20");
 		Assert.True(Play.Saw("[anim] plane: Exit") && Play.Saw("[scene] load map"));
 	}
@@ -101,6 +102,14 @@ public class DesertToTestingTests {
 		Assert.Equal(4, E("plane").GetComponentsInChildren<Character>().Length);
 		Play.Run("wait 8");
 		Assert.True(Play.Saw("[anim] plane: mountain-take-off") && Play.Saw("[scene] load map"));
+	}
+
+	[Fact]
+	public void MountainPlaysWithItsCloudRootLeftUnassigned() {
+		Play.Start("mountain");
+		Object.FindObjectOfType<MountainScene>().cloudRoot = null;   // before its first frame
+		Play.Run("wait 2", "tap daddydog", "wait 1");
+		Assert.Equal(1, Count("[sound] icePickAudio"));
 	}
 
 	[Fact]

@@ -28,6 +28,7 @@ public class RoadToMuddyTests {
 		Assert.True(Play.Saw("[sound] bonnetOpenSFX"));
 		Assert.Equal(4, Find<Entity>("plane").GetComponentsInChildren<Character>().Length);
 		Play.Run("wait 10");
+		Assert.Single(Play.lines, "[sound] roadEnding");   // told once
 		Assert.True(Play.Saw("[anim] plane: plane-takeoff") && Play.Saw("[scene] load map"));
 	}
 
@@ -71,7 +72,8 @@ public class RoadToMuddyTests {
 	public void MuddyPuddlesBringOutTheAnimalsThenTheEndCardAndHome() {
 		Play.Start("muddy", "wait 9", "tap evdavio", "wait 1");   // Evdavio before Daddy: nothing
 		Assert.False(Play.Saw("MuddyPuddles"));
-		Play.Run("tap daddy", "wait 4", "tap evdavio", "wait 8");
+		Play.Run("tap daddy", "wait 4", "tap evdavio", "wait 0.5", "tap muddy puddle (0)", "wait 8");   // the walk's own puddle: no early jump
+		Assert.Single(Play.lines, "[anim] evdavio: jump");
 		var animals = new[] { "lizard", "bird", "monkey" };
 		for (int i = 1; i < 5; i++) Play.Run("tap muddy puddle (" + i + ")", "wait 5", i < 4 ? "tap " + animals[i - 1] : "wait 1");
 		Assert.Equal(1, Find<CanvasGroup>("EndCard").alpha);

@@ -115,7 +115,7 @@ public class StartToHomeTests {
 		Assert.Equal(4, icons.Length);
 		Assert.True(icons[1].y > icons[0].y && System.Math.Abs(icons[0].y - icons[3].y) < .01f && icons[0].x > icons[3].x);
 		Play.Run("click Outfit (outfit-snow)", "wait 1");
-		Assert.Equal(new[] { "outfit-snow(Clone)" }, Save.evdavioOutfit.Select(i => i.name));
+		Assert.Equal(new[] { "outfit-snow" }, Save.evdavioOutfit.Select(i => i.name));
 		Assert.Equal("body", Chr("evdavio").wornItems.Single().slot);
 		Play.Run("wait 8");
 		Assert.True(Line("warmDress") < Line("letsGo") && Line("letsGo") < Line("[sound] beepBeep"));
@@ -123,7 +123,7 @@ public class StartToHomeTests {
 		Assert.True(Play.Saw("[text] StoryText: notBedTime"));
 		Play.Run("tap doorOpen", "wait 3");
 		Assert.True(Play.Saw("[scene] load home"));
-		Assert.Equal(new[] { "outfit-snow(Clone)" }, Chr("evdavio").wornItems.Select(i => i.name));
+		Assert.Equal(new[] { "outfit-snow" }, Chr("evdavio").wornItems.Select(i => i.name));
 	}
 
 	[Fact]

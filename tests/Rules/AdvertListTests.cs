@@ -52,7 +52,7 @@ public class AdvertListTests {
 		File.WriteAllText(dir + "/m.json", "{\"cross_sell_assets\":[{\"image\":\"file://" + dir + "/missing.png\",\"url\":\"http://b\"}," +
 			"{\"image\":\"file://" + dir + "/a.png\",\"url\":\"http://a\"}]}");
 		var list = List(out var content);
-		list.defaultAdverts = new[] { Ad(100, (P.Any, "default")) };
+		list.defaultAdverts = new[] { Ad(0, (P.Any, "no picture")), Ad(100, (P.Any, "default")) };
 		list.manifestURL = "file://" + dir + "/m.json";
 		Image[] images = null;
 		for (int i = 0; i < 200 && (images = content.GetComponentsInChildren<Image>()).FirstOrDefault()?.sprite.texture.width != 256; i++) {

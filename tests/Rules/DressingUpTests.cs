@@ -41,5 +41,9 @@ public class DressingUpTests {
 		Run(.4f);
 		Assert.False(d.gameObject.activeSelf);
 		Assert.False(c.busy);
+		var one = Rect("one").gameObject.AddComponent<DressingUp>();
+		StandIn.Engine.Frame();
+		one.Activate(c, new[] { Outfit(Spr()) });   // a single icon: at the start of the half circle
+		Near(new Vector2(250, -100), ((RectTransform)Assert.Single(one.GetComponentsInChildren<Button>()).transform).anchoredPosition);
 	}
 }
