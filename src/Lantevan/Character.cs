@@ -56,7 +56,8 @@ namespace Lantevan {
 				backFoot = skeleton.FindBone("back foot");
 				frontFoot = skeleton.FindBone("front foot");
 				// While shoes are worn both foot bones are forced to -90 degrees on each local
-				// skeleton update.
+				// skeleton update; the handler is removed first so it is added only once.
+				ss.UpdateLocal -= UpdateFeet;
 				ss.UpdateLocal += UpdateFeet;
 			}else{
 				wearingShoes = false;

@@ -92,8 +92,8 @@ namespace Lantevan {
 
 			GameObject[] backgrounds = GameObject.FindGameObjectsWithTag("Background");
 
-			// An x of positive infinity marks that no background has been seen yet; with none, the
-			// camera bounds are left untouched.
+			// An x of positive infinity marks that no background has been seen yet; with none, or
+			// with no camera, the camera bounds are left untouched.
 			Rect bounds = new Rect(float.PositiveInfinity, 0, 0, 0);
 			foreach(GameObject g in backgrounds) {
 				Renderer r = g.GetComponent<Renderer>();
@@ -110,7 +110,7 @@ namespace Lantevan {
 					}
 				}
 			}
-			if (bounds.x != float.PositiveInfinity) {
+			if (bounds.x != float.PositiveInfinity && camera2d != null) {
 				camera2d.bounds = bounds;
 			}
 		}
@@ -303,6 +303,8 @@ namespace Lantevan {
 						hitEntity.InputEnter(input);
 					}
 					if (input.entity != null) {
+						// A lifted finger lets go of the entity it was over before leaving it.
+						if (justUp) input.entity.InputUp(input);
 						input.entity.InputExit(input);
 					}
 					input.entity = hitEntity;

@@ -147,14 +147,13 @@ namespace Lantevan
    vertices[0] = Vector3.zero;
    var a = Mathf.PI * 2f / numOfPoints;
 
-   // Vertex 0 is set as the centre, but the loop then writes vertices 0 to n-1 on the rim, and
-   // vertex n is left at zero.
+   // Vertex 0 is the centre and vertices 1 to n are on the rim; the last wedge closes on vertex 1.
    for (int i = 0; i < numOfPoints; i++)
    {
     triangles[i * 3 + 0] = 0;
-    triangles[i * 3 + 1] = i + 1;
-    triangles[i * 3 + 2] = i;
-    vertices[i] = new Vector3(
+    triangles[i * 3 + 1] = (i + 1) % numOfPoints + 1;
+    triangles[i * 3 + 2] = i + 1;
+    vertices[i + 1] = new Vector3(
      Mathf.Cos(a * i) * radius,
      Mathf.Sin(a * i) * radius);
    }
@@ -189,6 +188,11 @@ namespace Lantevan
    if (_shadowCamera != null)
    {
     _shadowCamera.targetTexture = null;
+    Destroy(_shadowCamera.gameObject);
+   }
+   if (_shadowQuadObj != null)
+   {
+    Destroy(_shadowQuadObj);
    }
    if (_ownsRenderTexure && renderTexture != null)
    {

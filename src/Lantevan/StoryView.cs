@@ -165,8 +165,8 @@ namespace Lantevan {
 				float vh = _viewRect.rect.height;
 				float ch = cr.sizeDelta.y;
 				// Clamp between the top and the bottom of the content. When the content is shorter
-				// than the view, the second test makes the position negative.
-				moveY = moveY < 0 ? 0 : moveY + vh > ch ? ch - vh : moveY;
+				// than the view, it stays at the top.
+				moveY = moveY < 0 || ch < vh ? 0 : moveY + vh > ch ? ch - vh : moveY;
 				cr.anchoredPosition = new Vector2(cr.anchoredPosition.x, moveY);
 			}
 		}
@@ -341,7 +341,8 @@ namespace Lantevan {
 					if (text[tagIndex] == _tagOpenChar) {
 						int closingTagIndex = text.IndexOf(_tagCloseChar, tagIndex);
 						// An empty tag "[]" or an opener with no closer adds no tag, but its
-						// characters are still stripped.
+						// characters are still stripped; with no closer only the opener is.
+						if (closingTagIndex == -1) closingTagIndex = tagIndex;
 						if (closingTagIndex > -1 && closingTagIndex - tagIndex > 1) {
 							string tag = text.Substring(tagIndex + 1, closingTagIndex - tagIndex - 1).Trim();
 							if (tag != null && tag.Length > 0) pendingTags.Add(tag);
@@ -352,8 +353,6 @@ namespace Lantevan {
 						while (closingTagIndex < text.Length && text[closingTagIndex] == _spaceChar) {
 							closingTagIndex++;
 						}
-						// Without a closer, closingTagIndex becomes 0 and this step can move
-						// backwards.
 						strippedCharsUntilNow += closingTagIndex - tagIndex;
 						tagIndex = closingTagIndex;
 					} else {

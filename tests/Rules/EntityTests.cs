@@ -146,5 +146,10 @@ public class EntityTests {
 		c.Wear(new[] { cap });   // not appended: the others come off
 		Assert.Equal(new[] { cap }, c.wornItems);
 		Assert.Null(sa.skeleton.FindSlot("front foot").attachment);
+		c.Wear(new[] { boot });   // shoes put on a second time come off with one call
+		c.SetWearingShoes(false);
+		sa.skeleton.FindBone("back foot").Rotation = 0;
+		Engine.Frame();
+		Assert.Equal(0, sa.skeleton.FindBone("back foot").Rotation);
 	}
 }

@@ -25,8 +25,8 @@ public class SceneTests {
 		Ent<Probe>("far", 3);
 		Pointer(new Vector2(.3f, 0), true);   // over low and high
 		Pointer(new Vector2(3, 0), true);     // moved onto far while held
-		Pointer(new Vector2(3, 0), false);    // released: far is left
-		Assert.Equal(new[] { "high enter", "high down", "far enter", "high exit", "far exit" }, Probe.log);
+		Pointer(new Vector2(3, 0), false);    // released: far is let go of, then left
+		Assert.Equal(new[] { "high enter", "high down", "far enter", "high exit", "far up", "far exit" }, Probe.log);
 	}
 
 	[Fact]

@@ -39,6 +39,8 @@ public class StoryViewTests {
 		Assert.False(v.complete);
 		next.onClick.Invoke();
 		Assert.True(v.complete);
+		v.SetData(StoryData.Create("A [broken tag"), false);   // an opener with no closer: only it is stripped
+		Assert.Equal("A broken tag", text.text);
 	}
 
 	[Fact]
