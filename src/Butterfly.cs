@@ -72,6 +72,7 @@ public class Butterfly : Entity
 			state = LANDED;
 			rotation = 3.14159265f/2;
 			Pollinate(flower);
+			return;
 		}
 
 		

@@ -66,7 +66,7 @@ public class StoryViewTests {
 	[Fact]
 	public void TurningNarrationOffShowsTheChunkOfTheWordBeingRead() {
 		var v = View(out _);
-		v.SetData(StoryData.Create("Once upon [fire] a time", Clip(3), new[] { 0, .5f, 1, 1.5f }), true);
+		v.SetData(StoryData.Create("[start] Once upon [fire] a time", Clip(3), new[] { 0, .5f, 1, 1.5f }), true);   // the first word's tag starts no chunk
 		Run(1.6f);
 		v.SetNarrationEnabled(false);
 		Assert.Equal("a time", GameObject.Find("StoryText").GetComponent<Text>().text);
