@@ -114,18 +114,29 @@ public class DesertToTestingTests {
 
 	[Fact]
 	public void SnowBringsUpEightPenguinsSendsThreeBackSwapsHatsAndLeaves() {
-		Play.Start("snow", "wait 12", "tap suzy", "wait 5", "tap suzy", "wait 8", "tap suzy", "wait 5", "tap hole", "wait 0.3", "tap hole", "wait 2");
+		void Suzy(string story, string then) {   // a penguin waddling in front of her takes a tap: again
+			Until(story, "tap suzy", "wait 0.5");
+			Play.Run(then);
+		}
+		Play.Start("snow", "wait 12");
+		Suzy("meetingOne", "wait 4.5");
+		Suzy("meetingTwo", "wait 7.5");
+		Suzy("findPenguins", "wait 4.5");
+		Until("narrThree", "tap hole", "wait 0.3");
+		Play.Run("tap hole", "wait 2");
 		Assert.Equal(4, Penguins.Length);   // the second tap came while the first was jumping
 		Until("enoughPenguins", "tap hole", "wait 2");
 		Assert.Equal(8, Penguins.Length);
-		Play.Run("wait 9", "tap suzy", "wait 5");
+		Play.Run("wait 9");
+		Suzy("tooManyPenguins", "wait 4.5");
 		for (int i = 0; i < 9 && !Play.Saw("perfectNumberOfPenguins"); i++) {   // a penguin in view
 			var seen = Penguins.FirstOrDefault(e => !e.busy && Seen(e));
 			if (seen != null) Tap(seen);
 			Play.Run("wait 2");
 		}
 		Assert.Equal(5, Penguins.Length);
-		Play.Run("wait 3", "tap suzy", "wait 5");
+		Play.Run("wait 3");
+		Suzy("PenguinHat", "wait 4.5");
 		var p = Penguins.Single(e => Hat(e) != null);
 		Tap(p);
 		Play.Run("wait 2");
