@@ -72,7 +72,7 @@ public abstract class SceneBase : Scene, IUIDelegate {
         }
         
         c.PlaySound(EvdavioWorldApp.audio.snortClip, 1, false);
-        c.PlayAnim(CharacterAnim.Snort, false, (Character) => {
+        c.PlayAnim(CharacterAnim.Snort, false, (animName) => {
             c.PlayAnim(CharacterAnim.ArmsDown, false);
         });
     }
@@ -133,7 +133,7 @@ public abstract class SceneBase : Scene, IUIDelegate {
 
     public void RandomCharacterBlink(Character[] characters) {
         // Assumes a non-empty array.
-        CharacterBlink(characters[(int)Lantevan.Math.RandIndex(characters.Length)]);
+        CharacterBlink(characters[Lantevan.Math.RandIndex(characters.Length)]);
     }
 
     public void CharacterBlink(Character c) {
@@ -268,9 +268,9 @@ public abstract class SceneBase : Scene, IUIDelegate {
             float r = vehicle.rotation - Mathf.PI / 2;
             Vector2 p1 = vehicle.LocalToWorld(vehiclePos);
             Vector2 p2 = p1 + new Vector2(Mathf.Cos(r) * 10, Mathf.Sin(r) * 10);
-            Vector2 i;
-            if (GetFloorPointIntersectingLine(p1, p2, true, out i)) {
-                walkPos = i;
+            Vector2 intersection;
+            if (GetFloorPointIntersectingLine(p1, p2, true, out intersection)) {
+                walkPos = intersection;
             }
         }
 
@@ -355,13 +355,13 @@ public abstract class SceneBase : Scene, IUIDelegate {
     }
 
     protected override bool InputShouldStart(InputState input) {
-        bool v = base.InputShouldStart(input);
+        bool shouldStart = base.InputShouldStart(input);
         // A touch that starts over a selected UI element or the UI overlay is not passed to the
         // scene.
         if (_eventSystem != null && _eventSystem.currentSelectedGameObject != null || _ui != null && _ui.HitTest(input.screenPosition)) {
-            v = false;
+            shouldStart = false;
         }
-        return v;
+        return shouldStart;
     }
 
     protected override void InputDown(InputState input) {

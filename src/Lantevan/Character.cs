@@ -46,24 +46,24 @@ namespace Lantevan {
 
 		public void SetWearingShoes(bool value){
 			if(value){
-				var ss = GetComponent<SkeletonAnimation>();
-				if (ss == null){
+				var skeletonAnim = GetComponent<SkeletonAnimation>();
+				if (skeletonAnim == null){
 					return;
 				}
 				wearingShoes = true;
 
-				Skeleton skeleton = ss.Skeleton;
+				Skeleton skeleton = skeletonAnim.Skeleton;
 				backFoot = skeleton.FindBone("back foot");
 				frontFoot = skeleton.FindBone("front foot");
 				// While shoes are worn both foot bones are forced to -90 degrees on each local
 				// skeleton update; the handler is removed first so it is added only once.
-				ss.UpdateLocal -= UpdateFeet;
-				ss.UpdateLocal += UpdateFeet;
+				skeletonAnim.UpdateLocal -= UpdateFeet;
+				skeletonAnim.UpdateLocal += UpdateFeet;
 			}else{
 				wearingShoes = false;
-				var ss = GetComponent<SkeletonAnimation>();
+				var skeletonAnim = GetComponent<SkeletonAnimation>();
 				// Assumes a SkeletonAnimation is present when removing shoes.
-				ss.UpdateLocal -= UpdateFeet;
+				skeletonAnim.UpdateLocal -= UpdateFeet;
 			}
 		}
 
@@ -225,7 +225,7 @@ namespace Lantevan {
 			flipX = !flipX;
 		}
 
-		public void EndAnimation(string o){
+		public void EndAnimation(string animName){
 			busy = false;
 		}
 		

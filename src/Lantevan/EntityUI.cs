@@ -138,8 +138,8 @@ namespace Lantevan {
 			// Offset from the rect's own pivot to the requested one; with pivot (0.5,0.5), size
 			// (200,100) and target pivot (0,0) it is (100,50), so the bottom-left corner lands on
 			// value.
-			Vector2 v = new Vector2((p.x - pivot.x) * size.x, (p.y - pivot.y) * size.y);
-			return SetPosition(value + v, duration, easing, delay, onComplete);
+			Vector2 offset = new Vector2((p.x - pivot.x) * size.x, (p.y - pivot.y) * size.y);
+			return SetPosition(value + offset, duration, easing, delay, onComplete);
 
 		}
 

@@ -7,7 +7,7 @@ namespace Lantevan {
 			return min + (Mathf.Sin(t * Mathf.PI * 2.0f) + 1.0f) * 0.5f * (max - min);
 		}
 
-		public static float RandIndex(int length, int notIndex = -1) {
+		public static int RandIndex(int length, int notIndex = -1) {
 			// Excludes notIndex: length 5, notIndex 2 yields 3, 4, 0 or 1. Out-of-range notIndex
 			// falls back to any index.
 			return (notIndex > -1 && notIndex < length) ? (notIndex + 1 + Random.Range(0, length - 1)) % length : Random.Range(0, length);

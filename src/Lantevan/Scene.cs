@@ -194,9 +194,8 @@ namespace Lantevan {
 			// origin and the sender never receives its own message.
 			float rangeSq = range > 0 ? range * range : -1;
 			Vector2 pos = sender != null ? sender.worldPosition : Vector2.zero;
-			Entity e = null;
 			for(int i = 0; i < _entities.Length; i++) {
-				e = _entities[i];
+				Entity e = _entities[i];
 				if (e != sender) {
 					if (rangeSq < 0 || e.DistanceToSq(pos) <= rangeSq) {
 						e.ReceivedMessage(message, sender, data);
@@ -377,7 +376,7 @@ namespace Lantevan {
 		public bool GetFloorPointIntersectingLine(Vector2 p1, Vector2 p2, bool filterClosest, out Vector2 result) {
 			result = Vector2.zero;
 			if (hasFloor) {
-				var bestDistanceSq = float.PositiveInfinity;
+				var bestDistance = float.PositiveInfinity;
 				Vector2 bestResult = p1;
 				var lastPoint = _floorPoints[0];
 				for(var i = 1; i < _floorPoints.Length; i++) {
@@ -387,8 +386,8 @@ namespace Lantevan {
 						// Without filtering, the first crossing segment in floor order wins.
 						if (filterClosest) {
 							var distance = Vector2.Distance(p1, result);
-							if (distance < bestDistanceSq) {
-								bestDistanceSq = distance;
+							if (distance < bestDistance) {
+								bestDistance = distance;
 								bestResult = result;
 							}
 						} else {
@@ -397,7 +396,7 @@ namespace Lantevan {
 					}
 					lastPoint = curPoint;
 				}
-				if (filterClosest && !float.IsPositiveInfinity(bestDistanceSq)) {
+				if (filterClosest && !float.IsPositiveInfinity(bestDistance)) {
 					result = bestResult;
 					return true;
 				}

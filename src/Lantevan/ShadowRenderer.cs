@@ -145,7 +145,7 @@ namespace Lantevan
    int[] triangles = new int[numOfPoints * 3];
 
    vertices[0] = Vector3.zero;
-   var a = Mathf.PI * 2f / numOfPoints;
+   var angleStep = Mathf.PI * 2f / numOfPoints;
 
    // Vertex 0 is the centre and vertices 1 to n are on the rim; the last wedge closes on vertex 1.
    for (int i = 0; i < numOfPoints; i++)
@@ -154,8 +154,8 @@ namespace Lantevan
     triangles[i * 3 + 1] = (i + 1) % numOfPoints + 1;
     triangles[i * 3 + 2] = i + 1;
     vertices[i + 1] = new Vector3(
-     Mathf.Cos(a * i) * radius,
-     Mathf.Sin(a * i) * radius);
+     Mathf.Cos(angleStep * i) * radius,
+     Mathf.Sin(angleStep * i) * radius);
    }
 
    Mesh res = new Mesh();

@@ -302,27 +302,27 @@ namespace Lantevan {
 			_tagsProcessedUpToWordIndex = -1;
 			if (data.text == null) return;
 			string text = data.text.Trim();
-			int tagIndex;
+			int dividerIndex;
 			int currPos = 0;
 			int strippedCharsUntilNow = 0;
 			_builder.Length = 0;
 			_wordInfo.Clear();
 			List<string> pendingTags = new List<string>();
 			while (currPos < text.Length) {
-				tagIndex = text.IndexOfAny(_textDividerChars, currPos);
-				if (tagIndex == -1) tagIndex = text.Length;
+				dividerIndex = text.IndexOfAny(_textDividerChars, currPos);
+				if (dividerIndex == -1) dividerIndex = text.Length;
 				// The divider is copied along with the word when it is a space or newline, so the
 				// stripped text keeps word spacing; a tag opener is never copied.
-				_builder.Append(text, currPos, tagIndex - currPos + (tagIndex < text.Length && text[tagIndex] != _tagOpenChar ? 1 : 0));
+				_builder.Append(text, currPos, dividerIndex - currPos + (dividerIndex < text.Length && text[dividerIndex] != _tagOpenChar ? 1 : 0));
 				
 				// If there were any characters until this starting position
-				if (tagIndex - currPos > 0) {
+				if (dividerIndex - currPos > 0) {
 					WordInfo info = new WordInfo();
-					info.word = text.Substring(currPos, tagIndex - currPos);
+					info.word = text.Substring(currPos, dividerIndex - currPos);
 					// Start and end are positions in the stripped text. Example: in "[a] hi", the
 					// tag and its space strip 4 characters, so "hi" at 4..5 maps to 0..1.
 					info.start = currPos - strippedCharsUntilNow;
-					info.end = tagIndex - strippedCharsUntilNow - 1;
+					info.end = dividerIndex - strippedCharsUntilNow - 1;
 					// Tags seen before a word attach to that next word; tags after the last word
 					// are dropped.
 					if (pendingTags.Count > 0) {
@@ -336,15 +336,15 @@ namespace Lantevan {
 					_wordInfo.Add(info);
 				}
 
-				if (tagIndex < text.Length) {
+				if (dividerIndex < text.Length) {
 
-					if (text[tagIndex] == _tagOpenChar) {
-						int closingTagIndex = text.IndexOf(_tagCloseChar, tagIndex);
+					if (text[dividerIndex] == _tagOpenChar) {
+						int closingTagIndex = text.IndexOf(_tagCloseChar, dividerIndex);
 						// An empty tag "[]" or an opener with no closer adds no tag, but its
 						// characters are still stripped; with no closer only the opener is.
-						if (closingTagIndex == -1) closingTagIndex = tagIndex;
-						if (closingTagIndex > -1 && closingTagIndex - tagIndex > 1) {
-							string tag = text.Substring(tagIndex + 1, closingTagIndex - tagIndex - 1).Trim();
+						if (closingTagIndex == -1) closingTagIndex = dividerIndex;
+						if (closingTagIndex > -1 && closingTagIndex - dividerIndex > 1) {
+							string tag = text.Substring(dividerIndex + 1, closingTagIndex - dividerIndex - 1).Trim();
 							if (tag != null && tag.Length > 0) pendingTags.Add(tag);
 						}
 						closingTagIndex++;
@@ -353,14 +353,14 @@ namespace Lantevan {
 						while (closingTagIndex < text.Length && text[closingTagIndex] == _spaceChar) {
 							closingTagIndex++;
 						}
-						strippedCharsUntilNow += closingTagIndex - tagIndex;
-						tagIndex = closingTagIndex;
+						strippedCharsUntilNow += closingTagIndex - dividerIndex;
+						dividerIndex = closingTagIndex;
 					} else {
-						tagIndex++;
+						dividerIndex++;
 					}
 				}
 				
-				currPos = tagIndex;
+				currPos = dividerIndex;
 			}
 			// Each word with tags, except the first word, starts a new chunk. The first word
 			// always starts chunk 0, so GetChunkCount begins at 1.
@@ -454,10 +454,10 @@ namespace Lantevan {
 		void MovePivotInPlace(RectTransform rect, Vector2 pivot) {
 			// Moves the pivot without moving the rect. Example: pivot (0.5,0.5)→(0,1) on a 100×40
 			// rect moves the position by (-50,+20).
-			Vector2 o = rect.pivot - pivot;
-			o.Set(o.x * rect.sizeDelta.x, o.y * rect.sizeDelta.y);
+			Vector2 offset = rect.pivot - pivot;
+			offset.Set(offset.x * rect.sizeDelta.x, offset.y * rect.sizeDelta.y);
 			rect.pivot = pivot;
-			rect.anchoredPosition -= o;
+			rect.anchoredPosition -= offset;
 		}
 	}
 }

@@ -255,10 +255,10 @@ namespace Lantevan {
 			_fadeCanvas.sortingOrder = sortingOrder == int.MaxValue ? 10000 : sortingOrder;
 			_fadeCanvasObj.SetActive(true);
 
-			var s = color.HasValue ? color.Value : Color.black;
-			var start = s;
+			var baseColor = color.HasValue ? color.Value : Color.black;
+			var start = baseColor;
 			start.a = startAlpha;
-			var end = s;
+			var end = baseColor;
 			end.a = endAlpha;
 
 			_fadeColorTween.Init(start, end, time, null, 0);
