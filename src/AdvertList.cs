@@ -85,8 +85,7 @@ public class AdvertList : MonoBehaviour
 	{
 		if (_images != null)
 		{
-			Image[] images = _images;
-			foreach (Image image in images)
+			foreach (Image image in _images)
 			{
 				if (image != null)
 				{
@@ -109,20 +108,20 @@ public class AdvertList : MonoBehaviour
 			{
 				continue;
 			}
-			GameObject gameObject = new GameObject();
-			RectTransform rectTransform = gameObject.AddComponent<RectTransform>();
+			GameObject imageObject = new GameObject();
+			RectTransform rectTransform = imageObject.AddComponent<RectTransform>();
 			// Anchored and pivoted at the top left so Layout can stack the images downward with
 			// negative y offsets.
-			rectTransform.anchorMax = (rectTransform.anchorMin = new Vector2(0f, 1f));
+			rectTransform.anchorMax = rectTransform.anchorMin = new Vector2(0f, 1f);
 			rectTransform.pivot = new Vector2(0f, 1f);
 			rectTransform.SetParent(_scrollRect.content, false);
-			Image image2 = gameObject.AddComponent<Image>();
-			image2.sprite = sprite;
-			image2.SetNativeSize();
-			Button button = gameObject.AddComponent<Button>();
+			Image image = imageObject.AddComponent<Image>();
+			image.sprite = sprite;
+			image.SetNativeSize();
+			Button button = imageObject.AddComponent<Button>();
 			if (button != null)
 			{
-				button.image = image2;
+				button.image = image;
 				string url = getURLForCurrentPlatform(adverts[i]);
 				if (url != null)
 				{
@@ -132,7 +131,7 @@ public class AdvertList : MonoBehaviour
 					});
 				}
 			}
-			_images[i] = image2;
+			_images[i] = image;
 		}
 		if (loading != null && loading.activeSelf)
 		{
@@ -145,32 +144,31 @@ public class AdvertList : MonoBehaviour
 	{
 	    // The platform is fixed here, so iOS-specific URLs are never picked.
 	    const URLPlatform platform = URLPlatform.Android;
-		string result = null;
-		string result2 = null;
+		string anyURL = null;
+		string platformURL = null;
 		if (ad.urls != null)
 		{
-			URLInfo[] urls = ad.urls;
-			foreach (URLInfo uRLInfo in urls)
+			foreach (URLInfo urlInfo in ad.urls)
 			{
-				if (uRLInfo.url == null)
+				if (urlInfo.url == null)
 				{
 					continue;
 				}
 				// An Android entry wins and ends the search; otherwise the last "Any" entry is
 				// used. This returns null when neither exists, and that advert's button then has
 				// no click action.
-				if (uRLInfo.platform == URLPlatform.Any)
+				if (urlInfo.platform == URLPlatform.Any)
 				{
-					result = uRLInfo.url;
+					anyURL = urlInfo.url;
 				}
-				else if (uRLInfo.platform == platform)
+				else if (urlInfo.platform == platform)
 				{
-					result2 = uRLInfo.url;
+					platformURL = urlInfo.url;
 					break;
 				}
 			}
 		}
-		return (result2 == null) ? result : result2;
+		return (platformURL == null) ? anyURL : platformURL;
 	}
 
 	private void LoadManifest(string url)
@@ -198,32 +196,31 @@ public class AdvertList : MonoBehaviour
 			{
 				if (_manifestRequest.error == null)
 				{
-					string text = _manifestRequest.text;
+					string manifestJson = _manifestRequest.text;
 					AdvertsResourceInfo advertsResourceInfo = null;
 					try
 					{
 						// A manifest that fails to parse is treated like an empty one, leaving the
 						// defaults in place.
-						advertsResourceInfo = JsonUtility.FromJson<AdvertsResourceInfo>(text);
+						advertsResourceInfo = JsonUtility.FromJson<AdvertsResourceInfo>(manifestJson);
 					}
 					catch
 					{
 					}
 					if (advertsResourceInfo != null && advertsResourceInfo.cross_sell_assets != null && advertsResourceInfo.cross_sell_assets.Length > 0)
 					{
-						int num = advertsResourceInfo.cross_sell_assets.Length;
-						_downloadedAdverts = new Advert[num];
-						_imageRequests = new WWW[num];
+						int count = advertsResourceInfo.cross_sell_assets.Length;
+						_downloadedAdverts = new Advert[count];
+						_imageRequests = new WWW[count];
 						_imageRequestsSuccessfullyRespondedCount = 0;
-						for (int i = 0; i < num; i++)
+						for (int i = 0; i < count; i++)
 						{
 							AdvertResourceInfo advertResourceInfo = advertsResourceInfo.cross_sell_assets[i];
 							Advert advert = new Advert();
-							URLInfo[] urls = new URLInfo[1]
+							advert.urls = new URLInfo[1]
 							{
 								new URLInfo(URLPlatform.Any, advertResourceInfo.url)
 							};
-							advert.urls = urls;
 							_downloadedAdverts[i] = advert;
 							_imageRequests[i] = new WWW(advertResourceInfo.image);
 						}
@@ -236,31 +233,31 @@ public class AdvertList : MonoBehaviour
 		}
 		else if (_imageRequests != null)
 		{
-			int num2 = 0;
+			int finishedCount = 0;
 			for (int j = 0; j < _imageRequests.Length; j++)
 			{
-				WWW wWW = _imageRequests[j];
-				if (wWW != null && wWW.isDone)
+				WWW request = _imageRequests[j];
+				if (request != null && request.isDone)
 				{
-					if (wWW.error == null)
+					if (request.error == null)
 					{
-						Texture texture = wWW.texture;
+						Texture2D texture = request.texture;
 						if (texture != null && _downloadedAdverts != null && _downloadedAdverts.Length > j)
 						{
 							_imageRequestsSuccessfullyRespondedCount++;
-							_downloadedAdverts[j].texture = (Texture2D)texture;
+							_downloadedAdverts[j].texture = texture;
 						}
 					}
 					// A finished request is nulled whether or not it worked, so all requests are
 					// counted once each as done. The list is shown when every slot is null.
 					_imageRequests[j] = null;
 				}
-				else if (wWW == null)
+				else if (request == null)
 				{
-					num2++;
+					finishedCount++;
 				}
 			}
-			if (num2 == _imageRequests.Length)
+			if (finishedCount == _imageRequests.Length)
 			{
 				_imageRequests = null;
 				if (_imageRequestsSuccessfullyRespondedCount > 0)
@@ -273,23 +270,22 @@ public class AdvertList : MonoBehaviour
 
 	private void Layout()
 	{
-		float num = 0f;
+		float y = 0f;
 		float width = _scrollRect.content.rect.width;
-		Image[] images = _images;
-		foreach (Image image in images)
+		foreach (Image image in _images)
 		{
-			if (!(image == null))
+			if (image != null)
 			{
 				// Each image is scaled to the content width while keeping its aspect ratio. For
 				// example, a 400x200 texture in 800-wide content becomes 800x400.
-				float num2 = image.sprite.texture.height * (width / (float)image.sprite.texture.width);
-				image.rectTransform.sizeDelta = new Vector2(width, num2);
-				image.rectTransform.anchoredPosition = new Vector2(0f, num);
-				num -= num2;
+				float height = image.sprite.texture.height * (width / image.sprite.texture.width);
+				image.rectTransform.sizeDelta = new Vector2(width, height);
+				image.rectTransform.anchoredPosition = new Vector2(0f, y);
+				y -= height;
 			}
 		}
 		// The content height is set to the total stacked height so the scroll range fits all the
 		// images.
-		_scrollRect.content.sizeDelta = new Vector2(_scrollRect.content.sizeDelta.x, 0f - num);
+		_scrollRect.content.sizeDelta = new Vector2(_scrollRect.content.sizeDelta.x, -y);
 	}
 }

@@ -7,7 +7,7 @@ public struct Narration
 {
     public Character character;
     public StoryData story;
-    public Narration(Character a, StoryData b) { character = a; story = b; }
+    public Narration(Character character, StoryData story) { this.character = character; this.story = story; }
 }
 
 public class GardenScene : SceneBase
@@ -113,7 +113,7 @@ public class GardenScene : SceneBase
         _ui.SetMenuButtonVisible(false);
         camera2d.followTarget = null;
         camera2d.SetPosition(-26,0);
-        _title = FindObjectOfType<Title>() as Title;
+        _title = FindObjectOfType<Title>();
         _title.onStartActivated = TitleStartActivated;
         // Remember where Evdavio and George stand in the garden so TitleStartActivated can walk them
         // back there.
@@ -320,7 +320,7 @@ public class GardenScene : SceneBase
         if (c == _pedro)
         {
             // After talking, Pedro returns to his swing animation instead of the default idle.
-            c.PlayAnim(CharacterAnim.Talk,false,(string Character) =>
+            c.PlayAnim(CharacterAnim.Talk,false,(string animName) =>
                 {
                     c.PlayAnim("on-swing", false);
                 }

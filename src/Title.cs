@@ -95,10 +95,10 @@ class Title : MonoBehaviour
 
         if (infoPanel != null)
         {
-            Vector2 postion = visible ? _infoPanelStartPosition : new Vector2(_infoPanelStartPosition.x, _infoPanelStartPosition.y + _size.y);
+            Vector2 position = visible ? _infoPanelStartPosition : new Vector2(_infoPanelStartPosition.x, _infoPanelStartPosition.y + _size.y);
             // The panel tween calls EndTransition even when not animated, so input is turned back
             // on.
-            infoPanel.SetPosition(postion, animated ? TRANSITION_DURATION : 0, null, 0, EndTransition);
+            infoPanel.SetPosition(position, animated ? TRANSITION_DURATION : 0, null, 0, EndTransition);
         }
 
         if(backButton != null)
