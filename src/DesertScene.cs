@@ -77,7 +77,7 @@ public class DesertScene : SceneBase {
 		base.Start();
 		SCENE_CHARACTER_SCALE = 0.35f;
 		_planeBaseScale = _plane.scale;
-		_evdavio = (Character)SetEvdavio (GetCharacter ("evdavio"));
+		_evdavio = SetEvdavio (GetCharacter ("evdavio"));
 		mainCharacter = _evdavio;
 		_george = GetCharacter ("george");
 		_mummy = GetCharacter ("mummy");
@@ -247,7 +247,7 @@ public class DesertScene : SceneBase {
 		// Evdavio stands _evdavioOffsetFromEmily (3.5) units left of _defaultPoint, where Emily waits
 		// during the missions.
 		Vector2 evdavioTargetPosition =  (Vector2)_defaultPoint.transform.position + Vector2.left * _evdavioOffsetFromEmily;
-		_evdavio.WalkTo (evdavioTargetPosition, 6, 0.2f, (Character) => {
+		_evdavio.WalkTo (evdavioTargetPosition, 6, 0.2f, (character) => {
 			_evdavio.Face (_emily.x);
 		});
 		Script s = new Script().RunWaitable (() => PresentStoryPromise (progressInformation)).DeferWait ();
@@ -278,7 +278,7 @@ public class DesertScene : SceneBase {
 		// Clearing mainCharacter stops taps from moving Evdavio around while the dance mission runs.
 		mainCharacter = null;
 		Vector2 evdavioTargetPosition =  (Vector2)_defaultPoint.transform.position + Vector2.left * _evdavioOffsetFromEmily;
-		_evdavio.WalkTo (evdavioTargetPosition, 6, 0.2f, (Character) => {
+		_evdavio.WalkTo (evdavioTargetPosition, 6, 0.2f, (character) => {
 			_evdavio.Face (_emily.x);
 		});
 		busy = true;
@@ -483,17 +483,17 @@ public class DesertScene : SceneBase {
 		camera2d.SetZoom (1.5f, 1f);
 		camera2d.SetPosition (_camPositionMeeting.position, 2.5f);
 		Vector2 evdavioTargetPosition = _walkToPoint.transform.position;
-		_evdavio.WalkTo (evdavioTargetPosition, 6, 0.0f, (Character) => {
+		_evdavio.WalkTo (evdavioTargetPosition, 6, 0.0f, (character) => {
 			CharacterSnort (_evdavio);
 		});
 		_george.WalkTo (evdavioTargetPosition + Vector2.left * 1.5f, 6, 0.2f);
 		Vector2 emilyTargetPosition = (Vector2)_walkToPoint.transform.position  + Vector2.right * 2f;
-		_emily.WalkTo (emilyTargetPosition, 6, 0.2f, (Character) => {
+		_emily.WalkTo (emilyTargetPosition, 6, 0.2f, (character) => {
 			_emily.PlayAnim (CharacterAnim.Attention, true);
 		});
 		_emily.PlayAnim (CharacterAnim.Attention, true);
 		Vector2 edmondTargetPosition = (Vector2)_walkToPoint.transform.position  + Vector2.right * 5f;
-		_edmond.WalkTo (edmondTargetPosition, 6, 0.2f, (Character) => {
+		_edmond.WalkTo (edmondTargetPosition, 6, 0.2f, (character) => {
 			_edmond.Face (_evdavio.x);
 		});
 		// Set last, so a tap on Emily only starts LizardIntro once the walk-in has begun.
@@ -566,15 +566,15 @@ public class DesertScene : SceneBase {
 			_edmond.gravity = false;
 			_edmond.collides = false;
 			Vector2 evdavioTargetPosition =  (Vector2)_defaultPoint.transform.position + Vector2.left * _evdavioOffsetFromEmily;
-			_evdavio.WalkTo (evdavioTargetPosition, 6, 0.2f, (Character) => {
+			_evdavio.WalkTo (evdavioTargetPosition, 6, 0.2f, (character) => {
 				busy = false;
 				CharacterSnort (_evdavio);
 			});
-			_emily.WalkTo (_defaultPoint.transform.position, 6, 0.2f, (Character) => {
+			_emily.WalkTo (_defaultPoint.transform.position, 6, 0.2f, (character) => {
 				_emily.busy = false;
 				_emily.Face (0f);
 			});
-			_edmond.WalkTo (_defaultPoint.transform.position + new Vector3 (6,0,0), 6, 0.2f, (Character) => {
+			_edmond.WalkTo (_defaultPoint.transform.position + new Vector3 (6,0,0), 6, 0.2f, (character) => {
 				_edmond.busy = false;
 				_edmond.Face (0f);
 			});
@@ -614,12 +614,12 @@ public class DesertScene : SceneBase {
 		WaitAndRun (() => {
 			// The lizard faces the way it runs, so flipX is true when the target lies to the
 			// right.
-			lizard.flipX = (toXPos > lizard.x) ? true : false;
+			lizard.flipX = toXPos > lizard.x;
 			lizard.SetPosition (toXPos, lizard.y, 3f);
 		}, 0.6f);
 	}
 	void GoToRock (Entity lizard, int index = -1) {
-		GameObject rocky = null;
+		GameObject rock = null;
 		if (_currentLizardRock != null)
 		{
 			// An explicit index is ignored once the lizard already sits under a rock, unless it is
@@ -630,22 +630,22 @@ public class DesertScene : SceneBase {
 				// Picks a different rock from the current one: for current index 2 of 6 rocks,
 				// Range(3, 6) gives 3..5, and modulo keeps the result in range. The integer Range
 				// excludes its upper bound, so not every other rock can come up.
-				rocky = _rocks [(UnityEngine.Random.Range(index + 1, _rocks.Length -2 + index)) % _rocks.Length];
+				rock = _rocks [(UnityEngine.Random.Range(index + 1, _rocks.Length -2 + index)) % _rocks.Length];
 			}
 		}
 		else if(index != -1)
 		{
-			rocky = _rocks [index];
+			rock = _rocks [index];
 		}
 		else
 		{
 			// Integer Random.Range excludes its maximum, so this first pick never lands on the
 			// last rock in _rocks.
-			rocky = _rocks [(UnityEngine.Random.Range(0, _rocks.Length - 1))];
+			rock = _rocks [(UnityEngine.Random.Range(0, _rocks.Length - 1))];
 		}
-		// rocky stays null if a current rock exists and a valid index was passed, so GetComponent
+		// rock stays null if a current rock exists and a valid index was passed, so GetComponent
 		// would then be called on null.
-		_currentLizardRock = rocky.GetComponent<Entity> ();
+		_currentLizardRock = rock.GetComponent<Entity> ();
 		lizard.SetPosition (_currentLizardRock.transform.position);
 		lizard.depth = _currentLizardRock.depth - 1;
 	}
@@ -670,7 +670,7 @@ public class DesertScene : SceneBase {
 		// Any animation other than the two dance clips falls back to the first one.
 		if(version != CharacterAnim.LizardDanceOne && version != CharacterAnim.LizardDanceTwo)
 			version = CharacterAnim.LizardDanceOne;
-		c.PlayAnim (version, false, (Character) => {
+		c.PlayAnim (version, false, (animName) => {
 			c.busy = false;
 		});
 	}
@@ -687,10 +687,9 @@ public class DesertScene : SceneBase {
 		LizardDance (c, CharacterAnim.LizardDanceTwo);
 	}
 
-	void RocksActivatable (bool v) {
+	void RocksActivatable (bool activatable) {
 		foreach (GameObject rock in _rocks) {
-			Entity e = rock.GetComponent<Entity>();
-			e.activatable = v;
+			rock.GetComponent<Entity>().activatable = activatable;
 		}
 	}
 

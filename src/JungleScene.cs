@@ -149,12 +149,12 @@ public class JungleScene : SceneBase {
 
 		//Get Vine Locations
 		_vines = FindObjectsOfType<Vine> ();
-		foreach (Vine hvine in _vines) {
+		foreach (Vine vine in _vines) {
 			// A vine whose parent is named "PedrosVine" becomes Pedro's entrance vine. Every Vine
 			// must have a parent transform.
-			if((hvine.transform.parent.gameObject).name == "PedrosVine")
-				_pedrosVine = hvine;
-			hvine.VineMounted = VineMounted;
+			if((vine.transform.parent.gameObject).name == "PedrosVine")
+				_pedrosVine = vine;
+			vine.VineMounted = VineMounted;
 		}
 
 		foreach (Bird bird in _birds) {
@@ -168,9 +168,9 @@ public class JungleScene : SceneBase {
 
 		_flowers = FindObjectsOfType<Flower> ();
 		
-		foreach (Butterfly bf in FindObjectsOfType<Butterfly>()) {
-			bf.GetFlower = GetFlower;
-			bf.Pollinate = PollinateFlower;
+		foreach (Butterfly butterfly in FindObjectsOfType<Butterfly>()) {
+			butterfly.GetFlower = GetFlower;
+			butterfly.Pollinate = PollinateFlower;
 		}
 		
 		_monkeyHides = GameObject.FindGameObjectsWithTag("MonkeyHide");
@@ -619,7 +619,7 @@ public class JungleScene : SceneBase {
 		GameObject perch = _perches[UnityEngine.Random.Range(0,_perches.Length)];
 		for(int i = 0; i < 10; ++i) {
 		
-			bool notException = (perch.name == exception) ? false : true;
+			bool notException = perch.name != exception;
 			if(perch.activeSelf && notException) {
 				return perch;
 			}
@@ -906,8 +906,7 @@ public class JungleScene : SceneBase {
 	}
 	
 	protected void LastPigEnteredPlane(Character c, Entity v){
-		// 7 is LEAVING.
-		missionIndex = 7;
+		missionIndex = LEAVING;
 		Run (new Script()
 			.PlaySound(planeTakeOffAudio)
 			.Wait(2f)

@@ -127,15 +127,15 @@ public class MountainScene : SceneBase
 
 		_daddyDog.PlayAnim("climbing-attention", true);
 
-		camera2d.SetZoom(0.4f, 0f, null, 0f, null);
-		camera2d.SetPosition(_daddyDog.x, (_daddyDog.y - 2), 0f, null, 0f, null);
-		camera2d.SetPosition(_daddyDog.x, (_daddyDog.y - 1), 2f, new Func<float, float>(Ease.InOut), 0f, null);
+		camera2d.SetZoom(0.4f);
+		camera2d.SetPosition(_daddyDog.x, _daddyDog.y - 2);
+		camera2d.SetPosition(_daddyDog.x, _daddyDog.y - 1, 2f, Ease.InOut);
 
 		_birds = FindObjectsOfType<Bird>();
 
 		foreach ( Bird bird in _birds )
 		{
-			bird.GetPerch = new Func<string, GameObject>( GetPerch );
+			bird.GetPerch = GetPerch;
 			bird.depth = 40;
 			bird.activatable = false;
 			bird.activateRange = 0f;
@@ -152,8 +152,8 @@ public class MountainScene : SceneBase
 		Script script = new Script()
 			.RunWaitable( () =>
 			{
-				camera2d.SetPosition( _daddyDog.x, _daddyDog.y + 1f, 0.5f, new Func<float, float>( Ease.InOut ), 0f, null );
-				camera2d.SetZoom( 1.5f, 0.5f, null, 0f, null );
+				camera2d.SetPosition( _daddyDog.x, _daddyDog.y + 1f, 0.5f, Ease.InOut );
+				camera2d.SetZoom( 1.5f, 0.5f );
 				return PresentStoryPromise( narrEnjoying );
 			} )
 			.DeferWait()
@@ -207,13 +207,13 @@ public class MountainScene : SceneBase
 					rock.SetActive( true );
 					rock.transform.position = _daddyDog.transform.position + new Vector3( -1, 1.5f, 0 );
 
-					Rigidbody2D r = rock.GetComponent<Rigidbody2D>();
+					Rigidbody2D rockBody = rock.GetComponent<Rigidbody2D>();
 
 					float x = UnityEngine.Random.Range( 0.2f, 3f );
 					float y = UnityEngine.Random.Range( 0.2f, 3f );
 
-					r.velocity = new Vector3( x, y );
-					r.AddTorque( UnityEngine.Random.Range( -10f, 10f ) );
+					rockBody.velocity = new Vector3( x, y );
+					rockBody.AddTorque( UnityEngine.Random.Range( -10f, 10f ) );
 
 					// Clearing busy inside the loop means an empty rock array leaves the climber
 					// busy for good and ignores further taps.
@@ -288,14 +288,14 @@ public class MountainScene : SceneBase
 			const float MAX_DISTANCE = 2f;
 			float distance = MAX_DISTANCE;
 
-			foreach ( Entity c in draggableClouds )
+			foreach ( Entity cloud in draggableClouds )
 			{
-				float diff = Vector2.Distance(c.transform.position, sun.transform.position);
+				float diff = Vector2.Distance(cloud.transform.position, sun.transform.position);
 				if (diff < distance) 
 					distance = diff;
 			}
 
-			float darken = ((1 - distance / MAX_DISTANCE)) * 0.5f;
+			float darken = (1 - distance / MAX_DISTANCE) * 0.5f;
 
 			darkenSceneOverlay.color = new Color(0f, 0f, 0f, darken);
 		}
@@ -421,8 +421,8 @@ public class MountainScene : SceneBase
 			{
 				busy = true;
 
-				camera2d.SetZoom( 1.8f, 1f, null, 0f, null );
-				camera2d.SetPosition( 1.1f, 2.9f, 1f, null, 0f, null );
+				camera2d.SetZoom( 1.8f, 1f );
+				camera2d.SetPosition( 1.1f, 2.9f, 1f );
 
 				Run( new Script()
 					.Run( () =>
@@ -455,8 +455,8 @@ public class MountainScene : SceneBase
 				Run( new Script()
 					.RunWaitable( () =>
 					{
-						camera2d.SetPosition( 2.61f, 2.15f, 4f, null, 0f, null );
-						camera2d.SetZoom( 0.9f, 4f, new Func<float, float>( Ease.InOut ), 0f, null );
+						camera2d.SetPosition( 2.61f, 2.15f, 4f );
+						camera2d.SetZoom( 0.9f, 4f, Ease.InOut );
 						camera2d.Shake( 0.05f, 4f );
 						return PresentStoryPromise( narrEvdavioEcho );
 					} )
@@ -567,22 +567,22 @@ public class MountainScene : SceneBase
 
 		// Drops the figure 3 left and 4 down, then tweens it back up over 2 seconds so it appears
 		// to climb into view.
-		mountainEvdavio.SetPosition( mountainEvdavio.x - 3, mountainEvdavio.y + -4 );
+		mountainEvdavio.SetPosition( mountainEvdavio.x - 3, mountainEvdavio.y - 4 );
 		mountainEvdavio.gameObject.SetActive( true );
 
 		mountainEvdavio.SetPosition( mountainEvdavio.x + 3, mountainEvdavio.y + 4, 2f, null, 0f,
-			new Action( delegate ()
+			() =>
 			{
 				mountainEvdavio.PlayAnim( CharacterAnim.Attention, true );
 				mountainEvdavio.busy = false;
-			} ) );
+			} );
 
 		mountainEvdavio.PlayAnim( CharacterAnim.Run, true );
 	}
 
 	private void IntroduceBirdWatching()
 	{
-		camera2d.SetZoom( 1f, 4f, new Func<float, float>( Ease.InOut ), 0f, null );
+		camera2d.SetZoom( 1f, 4f, Ease.InOut );
 		Script script = new Script()
 			.RunWaitable( () =>
 				{
@@ -610,7 +610,7 @@ public class MountainScene : SceneBase
 		state = STATE_LANDING;
 		camera2d.Shake( 0.025f, 8f );
 		camera2d.SetFollowTarget( _plane.transform, 0.2f, float.PositiveInfinity );
-		camera2d.SetZoom( 0.8f, 0.2f, null, 0f, null );
+		camera2d.SetZoom( 0.8f, 0.2f );
 		PlaySound( planeLand );
 		_plane.PlayAnim( "mountain-landing" );
 		Script script = new Script()
@@ -631,8 +631,8 @@ public class MountainScene : SceneBase
 			.Wait( 0.5f )
 			.Run( () =>
 			{
-				camera2d.SetPosition( 2.61f, 2.15f, 1f, null, 0f, null );
-				camera2d.SetZoom( 1f, 1f, null, 0f, null );
+				camera2d.SetPosition( 2.61f, 2.15f, 1f );
+				camera2d.SetZoom( 1f, 1f );
 
 				// Gravity is raised before the walk so characters settle onto the sloped floor
 				// they orient to.
@@ -747,11 +747,11 @@ public class MountainScene : SceneBase
 	{
 		GameObject perch = _perches[UnityEngine.Random.Range( 0, _perches.Length )];
 
-		// STATE_READY_TO_BOARD is used here only as a retry count of 10 random picks; if none is
-		// active and differs from the exception, the first perch is returned regardless.
-		for ( int i = 0; i < STATE_READY_TO_BOARD; i++ )
+		// Up to 10 random picks; if none is active and differs from the exception, the first
+		// perch is returned regardless.
+		for ( int i = 0; i < 10; i++ )
 		{
-			bool acceptablePerch = perch.name == exception ? false : true;
+			bool acceptablePerch = perch.name != exception;
 			if ( perch.activeSelf && acceptablePerch )
 			{
 				return perch;

@@ -130,14 +130,14 @@ public class MuddyScene : SceneBase
         // The order of FindGameObjectsWithTag results decides which puddle is _puddles[0] and
         // therefore which animal each puddle triggers. Start also assumes at least one puddle
         // exists and throws when there is none.
-        var p = GameObject.FindGameObjectsWithTag("Puddle");
-        foreach (var a in p)
+        var puddleObjects = GameObject.FindGameObjectsWithTag("Puddle");
+        foreach (var puddleObject in puddleObjects)
         {
-            var m = a.GetComponent<Entity>();
-            _puddles.Add(m);
+            var puddle = puddleObject.GetComponent<Entity>();
+            _puddles.Add(puddle);
             // Every puddle starts busy. Only the first is opened here, and AllInPuddle opens the
             // rest one at a time.
-            m.busy = true;
+            puddle.busy = true;
         }
 
         _puddles[0].busy = false;
@@ -284,7 +284,7 @@ public class MuddyScene : SceneBase
     {
         // The laugh loop starts only after the one-shot fall finishes. Marking the character busy
         // blocks any further puddle jumps.
-        c.PlayAnim(CharacterAnim.LaughFall, false, (string Character) =>
+        c.PlayAnim(CharacterAnim.LaughFall, false, (string animName) =>
         {                
             c.PlayAnim(CharacterAnim.LaughLoop, true);
         });
@@ -416,7 +416,7 @@ public class MuddyScene : SceneBase
 
         lizard.busy = true;
         lizard.PlaySound(lizardSFX, 1f, false);
-        lizard.PlayAnim("attention", false, (string Character) =>
+        lizard.PlayAnim("attention", false, (string animName) =>
         {
             lizard.busy = false;
         });
@@ -442,7 +442,7 @@ public class MuddyScene : SceneBase
 
         monkey.busy = true;
         monkey.PlaySound(monkeySFX, 1f, false);
-        monkey.PlayAnim("tapped", false, (string Character) =>
+        monkey.PlayAnim("tapped", false, (string animName) =>
         {
             monkey.busy = false;
         });
@@ -501,7 +501,7 @@ public class MuddyScene : SceneBase
 
         penguin.busy = true;
         penguin.PlaySound(penguinSFX, 1f, false);
-        penguin.PlayAnim("squawk", false, (string Character) =>
+        penguin.PlayAnim("squawk", false, (string animName) =>
         {
             penguin.busy = false;
         });

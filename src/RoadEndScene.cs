@@ -130,7 +130,7 @@ public class RoadEndScene : SceneBase
     }
 
     // Plane landed
-    private void PlaneLanded(Entity e, object d)
+    private void PlaneLanded(Entity sender, object data)
     {
         var s = new Script()
             
@@ -270,10 +270,10 @@ public class RoadEndScene : SceneBase
                 var x = -2f;
                 // Gives cars slots at -2, -1, 0 and +1. Evdavio's slot is skipped, and she walks up
                 // later in CarFixed.
-                foreach (var i in _family)
+                foreach (var member in _family)
                 {
-                    if (i != evdavio)
-                        i.WalkTo(car.position + new Vector2(x, 0), 0, 0, ArrivedAtCar);
+                    if (member != evdavio)
+                        member.WalkTo(car.position + new Vector2(x, 0), 0, 0, ArrivedAtCar);
                     x += 1f;
                 }
             });
@@ -346,7 +346,7 @@ public class RoadEndScene : SceneBase
             BoardVehicle(c, car, EnterCar, false);
     }
 
-    private void EnterCar( Character c, Entity car )
+    private void EnterCar( Character c, Entity vehicle )
     {
         _pigsBoardedCount++;
         // Driving off waits until all four have boarded, in whatever order they finish.

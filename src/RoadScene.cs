@@ -34,7 +34,7 @@ public class RoadScene : SceneBase
     const int STATE_BROKEN_DOWN = 2;
     const int STATE_WAITING_FOR_HELP = 3;
     const int STATE_RABBIT_ARRIVED = 4;
-    const int MISS_RABBIT_CHECKING_CAR = 5;
+    const int STATE_RABBIT_CHECKING_CAR = 5;
     const int STATE_READY_TO_BOARD = 6;
     const int STATE_BOARDING = 7;
     const int STATE_TAKING_OFF = 8;
@@ -84,7 +84,7 @@ public class RoadScene : SceneBase
     Vector2 _carBaseScale;
     float _speed;
     float _carDestinationY;
-    SceneryLayer[] _SceneryLayers;
+    SceneryLayer[] _sceneryLayers;
 
     /// <summary>
     /// Only ever declared here; the breakdown is started by the intro script once the first story
@@ -130,7 +130,7 @@ public class RoadScene : SceneBase
         SCENE_CHARACTER_SCALE = 0.13f;
 
         // The background scrolls at half the foreground's speed to give parallax.
-        _SceneryLayers = new SceneryLayer[]
+        _sceneryLayers = new SceneryLayer[]
         {
             new SceneryLayer(background, .5f),
             new SceneryLayer(foreground, 1.0f)
@@ -231,7 +231,7 @@ public class RoadScene : SceneBase
 
         var dx = new Vector3(_speed * Time.deltaTime, 0, 0);
 
-        foreach (var layer in _SceneryLayers)
+        foreach (var layer in _sceneryLayers)
         {
             var objTransform = layer.obj.transform;
             // The layer moves left by speed times its factor. At speed 10 and 60fps the foreground
@@ -322,7 +322,7 @@ public class RoadScene : SceneBase
         PlaySound(carBreakdown);
     }
 
-    void EndDaddyJump(string o)
+    void EndDaddyJump(string animName)
     {
         daddy.PlayAnim(CharacterAnim.Driving);
     }
@@ -384,7 +384,7 @@ public class RoadScene : SceneBase
         Run(script);
     }
 
-    void PlaneLanded(Entity e, object d)
+    void PlaneLanded(Entity sender, object data)
     {
         // Set without a state check, so a landing event always moves the scene on.
         state = STATE_RABBIT_ARRIVED;
@@ -529,7 +529,7 @@ public class RoadScene : SceneBase
 
     void MissRabbitChecksCar(Character c)
     {
-        state = MISS_RABBIT_CHECKING_CAR;
+        state = STATE_RABBIT_CHECKING_CAR;
 
         // Depth 0 and a fixed shadow distance keep the rabbit drawn and shadowed correctly while
         // she stands behind the car, where gravity and collision are turned off.
@@ -630,7 +630,7 @@ public class RoadScene : SceneBase
         }
     }
 
-    void EnterPlane(Character c, Entity plane)
+    void EnterPlane(Character c, Entity vehicle)
     {
         _pigsBoardedCount++;
     }

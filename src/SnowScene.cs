@@ -129,22 +129,22 @@ internal class SnowScene : SceneBase
 		// The pool always holds eight penguins; penguins already placed in the scene fill the
 		// first slots and clones of slot 0 fill the rest, starting inactive. This needs at least
 		// one penguin in the scene, and no more than eight, or CopyTo throws.
-		_penguins = new Penguin[8];
-		Penguin[] array = Object.FindObjectsOfType<Penguin>();
-		array.CopyTo(_penguins, 0);
+		_penguins = new Penguin[MAX_PENGUINS];
+		Penguin[] scenePenguins = Object.FindObjectsOfType<Penguin>();
+		scenePenguins.CopyTo(_penguins, 0);
 		// Clones get their index before they are ever shown, because SpawnPenguin uses the index
 		// to spread the jump landing spots.
-		for (int i = array.Length; i < 8; i++)
+		for (int i = scenePenguins.Length; i < MAX_PENGUINS; i++)
 		{
 			Penguin penguin = (Penguin)_penguins[0].Clone();
 			penguin.index = i;
 			penguin.gameObject.SetActive(false);
 			_penguins[i] = penguin;
 		}
-		for (int j = 0; j < array.Length; j++)
+		for (int j = 0; j < scenePenguins.Length; j++)
 		{
-			array[j].index = j;
-			array[j].Wander();
+			scenePenguins[j].index = j;
+			scenePenguins[j].Wander();
 		}
 		_suzyStartPosition = suzy.position;
 		_planeBaseScale = plane.scale;
@@ -154,8 +154,7 @@ internal class SnowScene : SceneBase
 	{
 		base.Start();
 		SCENE_CHARACTER_SCALE = 0.3f;
-		Spine.Unity.SkeletonRenderer component = suzy.gameObject.GetComponent<Spine.Unity.SkeletonRenderer>();
-		suzySkeleton = component.skeleton;
+		suzySkeleton = suzy.gameObject.GetComponent<Spine.Unity.SkeletonRenderer>().skeleton;
 		evdavio = SetEvdavio(mainCharacter);
 		// Clearing mainCharacter after SetEvdavio means GetWorldDepthOfCharacter returns 0 for Evdavio
 		// from here on.
@@ -199,13 +198,13 @@ internal class SnowScene : SceneBase
 			}));
 		// Runs straight away while the intro script is still playing; the busy flag keeps taps on
 		// Suzy ignored until Evdavio finishes walking.
-		PromptForMission(1);
+		PromptForMission(MISSION_GREET_SUZY);
 	}
 
 	private void PromptForMission(int missionIndex)
 	{
 		_missionIndex = missionIndex;
-		state = 1;
+		state = STATE_PROMPTING_FOR_NEXT_MISSION;
 		suzy.PlayAnim(CharacterAnim.Attention);
 	}
 
@@ -217,18 +216,18 @@ internal class SnowScene : SceneBase
 		{
 			(input.entity as Penguin).Squawk();
 		}
-		if (state == 3 && entity == plane)
+		if (state == STATE_WAITING_FOR_PLANE_TAP && entity == plane)
 		{
 			TappedOnPlane();
 		}
 		// Only a tap on Suzy while she is prompting and nothing is busy advances a mission;
 		// penguin squawks and the plane tap above are handled first and do not return.
-		if (state != 1 || !(entity == suzy) || suzy.busy || busy)
+		if (state != STATE_PROMPTING_FOR_NEXT_MISSION || entity != suzy || suzy.busy || busy)
 		{
 			return;
 		}
 		suzy.PlayAnim(CharacterAnim.Idle);
-		if (_missionIndex == 1)
+		if (_missionIndex == MISSION_GREET_SUZY)
 		{
 			busy = true;
 			camera2d.SetZoom(2f, 1f);
@@ -236,21 +235,21 @@ internal class SnowScene : SceneBase
 				.Run(delegate()
 				{
 					suzy.PlayAnim(CharacterAnim.Attention);
-					_missionIndex = 2;
+					_missionIndex = MISSION_FOLLOW_SUZY;
 					busy = false;
 					CharacterSnort(evdavio);
 				});
 			Run(script);
 		}
-		else if (_missionIndex == 2)
+		else if (_missionIndex == MISSION_FOLLOW_SUZY)
 		{
 			busy = true;
-			Script script2 = new Script().RunWaitable(() => PresentStoryPromise(meetingTwo)).Wait(0f).Run(delegate()
+			Script script = new Script().RunWaitable(() => PresentStoryPromise(meetingTwo)).Wait(0f).Run(delegate()
 			{
 				camera2d.SetFollowTarget(cameraFollowObject.transform, 0.2f);
 				suzy.WalkTo(_suzyStartPosition, -1f, 0f, delegate(Character c)
 				{
-					PromptForMission(3);
+					PromptForMission(MISSION_FIND_PENGUINS);
 					suzy.Face(evdavio.x);
 				});
 				evdavio.WalkTo(_evdavioAtHolePosition.transform.position, -1f, 0.1f, delegate
@@ -259,17 +258,17 @@ internal class SnowScene : SceneBase
 					CharacterSnort(evdavio);
 				});
 			});
-			Run(script2);
+			Run(script);
 		}
-		else if (_missionIndex == 3)
+		else if (_missionIndex == MISSION_FIND_PENGUINS)
 		{
 			StartPenguinHunt();
 		}
-		else if (_missionIndex == 4)
+		else if (_missionIndex == MISSION_CULL_PENGUINS)
 		{
 			StartPenguinCull();
 		}
-		else if (_missionIndex == 5)
+		else if (_missionIndex == MISSION_LOST_ITEM)
 		{
 			StartItemSearch();
 		}
@@ -288,15 +287,15 @@ internal class SnowScene : SceneBase
 	protected override void ActivateEntity(Entity entity, Character character)
 	{
 		base.ActivateEntity(entity, character);
-		if (state != 2)
+		if (state != STATE_MISSION)
 		{
 			return;
 		}
-		if (_missionIndex == 3)
+		if (_missionIndex == MISSION_FIND_PENGUINS)
 		{
 			// Only one penguin may be mid-jump at a time; a new one spawns only after Update has
 			// cleared _spawningPenguin on landing.
-			if (!(entity == hole) || !(_spawningPenguin == null))
+			if (entity != hole || _spawningPenguin != null)
 			{
 				return;
 			}
@@ -336,17 +335,17 @@ internal class SnowScene : SceneBase
 			{
 				PresentStoryPromise(narrSix);
 			}
-			else if (activePenguinCount >= 8)
+			else if (activePenguinCount >= MAX_PENGUINS)
 			{
 				EndPenguinHunt();
 			}
 		}
-		else if (_missionIndex == 4)
+		else if (_missionIndex == MISSION_CULL_PENGUINS)
 		{
 			Penguin penguin = entity as Penguin;
 			// At most three nudges each take one narration line; every later tap on a penguin is
 			// ignored.
-			if (!(penguin == null) && _cullCount <= 2)
+			if (penguin != null && _cullCount <= 2)
 			{
 				_cullCount++;
 				if (_cullCount == 1)
@@ -361,7 +360,7 @@ internal class SnowScene : SceneBase
 				penguin.Nudge(hole.position);
 			}
 		}
-		else if (_missionIndex == 5 && entity == penguinWithHat)
+		else if (_missionIndex == MISSION_LOST_ITEM && entity == penguinWithHat)
 		{
 			EvdavioWorldApp.audio.Poke();
 			PlayOutro();
@@ -379,16 +378,15 @@ internal class SnowScene : SceneBase
 
 	private int GetActivePenguinCount()
 	{
-		int num = 0;
-		Penguin[] penguins = _penguins;
-		foreach (Penguin penguin in penguins)
+		int count = 0;
+		foreach (Penguin penguin in _penguins)
 		{
 			if (penguin.gameObject.activeSelf)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	private void StartPenguinHunt()
@@ -399,7 +397,7 @@ internal class SnowScene : SceneBase
 		Run(new Script().RunWaitable(() => PresentStoryPromise(findPenguins)).Wait(0f).Run(delegate()
 		{
 			CharacterSnort(evdavio);
-			state = 2;
+			state = STATE_MISSION;
 			busy = false;
 		}));
 	}
@@ -412,19 +410,19 @@ internal class SnowScene : SceneBase
 			.Run(delegate()
 			{
 				CharacterSnort(evdavio);
-				PromptForMission(4);
+				PromptForMission(MISSION_CULL_PENGUINS);
 				busy = false;
 			}));
 	}
 
 	private void StartPenguinCull()
 	{
-		state = 2;
+		state = STATE_MISSION;
 		busy = true;
 		Run(new Script().RunWaitable(() => PresentStoryPromise(tooManyPenguins)).Wait(0f).Run(delegate()
 		{
 			CharacterSnort(evdavio);
-			state = 2;
+			state = STATE_MISSION;
 			busy = false;
 		}));
 	}
@@ -437,7 +435,7 @@ internal class SnowScene : SceneBase
 			Run(new Script().RunWaitable(() => PresentStoryPromise(perfectNumberOfPenguins)).Wait(0f).Run(delegate()
 			{
 				CharacterSnort(evdavio);
-				PromptForMission(5);
+				PromptForMission(MISSION_LOST_ITEM);
 				evdavio.Face(suzy.x);
 				busy = false;
 			}));
@@ -447,23 +445,21 @@ internal class SnowScene : SceneBase
 	private void StartItemSearch()
 	{
 		busy = true;
-		Penguin penguin = SpawnPenguin(hole);
-		penguinWithHat = penguin;
+		penguinWithHat = SpawnPenguin(hole);
 		penguinWithHat.WearHat(suzyClothes[0].sprite);
 		evdavio.WalkTo(_evdavioAtHolePosition.transform.position, 0f, 0.1f, null);
 		Run(new Script().RunWaitable(() => PresentStoryPromise(PenguinHat)).Wait(0f).Run(delegate()
 		{
 			evdavio.Face(suzy.x);
 			CharacterSnort(evdavio);
-			state = 2;
+			state = STATE_MISSION;
 			busy = false;
 		}));
 	}
 
 	private Penguin SpawnPenguin(Entity origin)
 	{
-		Penguin[] penguins = _penguins;
-		foreach (Penguin penguin in penguins)
+		foreach (Penguin penguin in _penguins)
 		{
 			if (!penguin.gameObject.activeSelf)
 			{
@@ -484,15 +480,15 @@ internal class SnowScene : SceneBase
 		// row is (index / 2) % 4, and each row lands one unit lower. For example, index 5 gives
 		// row 2, x speed -4 scaled by 1.5 to -6, and a landing height of hole.y - 2.
 		int index = _spawningPenguin.index;
-		int num = Mathf.CeilToInt(4f);
-		int num2 = Mathf.FloorToInt((float)(index / 2)) % num;
-		float y = hole.position.y - (float)num2 / (float)num * 4f;
-		float num3 = 4 * (((index % 2 == 0) ? 1 : (-1)));
-		if (num2 % 2 == 0)
+		int rowCount = 4;
+		int row = Mathf.FloorToInt(index / 2) % rowCount;
+		float y = hole.position.y - (float)row / rowCount * 4f;
+		float xSpeed = 4 * ((index % 2 == 0) ? 1 : -1);
+		if (row % 2 == 0)
 		{
-			num3 *= 1.5f;
+			xSpeed *= 1.5f;
 		}
-		_spawningPenguin.Jump(new Vector2(num3, 12f), y, evdavio.depth + 1);
+		_spawningPenguin.Jump(new Vector2(xSpeed, 12f), y, evdavio.depth + 1);
 		_spawningPenguin.shadow.enabled = false;
 		return _spawningPenguin;
 	}
@@ -517,9 +513,9 @@ internal class SnowScene : SceneBase
 	private void PlayOutro()
 	{
 		busy = true;
-		_missionIndex = 6;
-		float length = byeSuzy.narration.length;
-		float length2 = byeEvdavio.narration.length;
+		_missionIndex = MISSION_COMPLETED_ALL;
+		float byeSuzyLength = byeSuzy.narration.length;
+		float byeEvdavioLength = byeEvdavio.narration.length;
 		Run(new Script().Run(delegate()
 		{
 			camera2d.SetPosition(6.5f, -1.14f, 0.2f);
@@ -570,7 +566,7 @@ internal class SnowScene : SceneBase
 				evdavio.WalkTo(plane.position, -1f, 2f, delegate
 				{
 					evdavioDepthSort.enabled = false;
-					state = 3;
+					state = STATE_WAITING_FOR_PLANE_TAP;
 					busy = false;
 				});
 			}));
@@ -579,7 +575,7 @@ internal class SnowScene : SceneBase
 	private void TappedOnPlane()
 	{
 		busy = true;
-		state = 4;
+		state = STATE_FINISHED;
 		BoardVehicle(evdavio, plane, null, false);
 		WaitAndRun(TakeOff, 1f);
 	}
@@ -610,7 +606,7 @@ internal class SnowScene : SceneBase
 		{
 			// The penguins fall over mid take-off, and the scene changes 2 seconds later, at 7
 			// seconds.
-			AllPenguinsFallOVer();
+			AllPenguinsFallOver();
 		}, 5f);
 		WaitAndRun(delegate
 		{
@@ -618,10 +614,9 @@ internal class SnowScene : SceneBase
 		}, 7f);
 	}
 
-	private void AllPenguinsFallOVer()
+	private void AllPenguinsFallOver()
 	{
-		Penguin[] penguins = _penguins;
-		foreach (Penguin penguin in penguins)
+		foreach (Penguin penguin in _penguins)
 		{
 			penguin.flipX = false;
 			penguin.FallOver();
@@ -638,14 +633,14 @@ internal class SnowScene : SceneBase
 			_spawningPenguin.Wander();
 			_spawningPenguin = null;
 		}
-		if (state == 3)
+		if (state == STATE_WAITING_FOR_PLANE_TAP)
 		{
 			// While the plane waits for a tap, it pulses in scale by up to 0.01 around its base
 			// scale, keeping its area roughly constant.
-			float num = Math.Osc(-0.01f, 0.01f, Time.time);
-			plane.scale = new Vector2(_planeBaseScale.x - num, _planeBaseScale.y + num);
+			float scaleOsc = Math.Osc(-0.01f, 0.01f, Time.time);
+			plane.scale = new Vector2(_planeBaseScale.x - scaleOsc, _planeBaseScale.y + scaleOsc);
 		}
-		if (state != 2 || _missionIndex != 4)
+		if (state != STATE_MISSION || _missionIndex != MISSION_CULL_PENGUINS)
 		{
 			return;
 		}
