@@ -13,7 +13,6 @@ public class BedroomScene : SceneBase {
     public StoryData yellowDress, redDress, explorerDress, warmDress;
     public AudioClip beepBeep;
 
-    static Dictionary<string, int> bt;
     float _cameraZoomBeforeDressingUp;
     StoryData _selectedOutfitStory;
 

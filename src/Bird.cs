@@ -125,7 +125,7 @@ public class Bird : Entity
 		}
 
 		FaceTowards(perch.transform.position.x);
-		var f = new Script().SetBusy(true)
+		var flyScript = new Script().SetBusy(true)
 		.PlayAnim(BirdAnim.Flap).PlaySound(flapSFX).Anim(1.5f).Position(perch.transform.position.x, perch.transform.position.y)
 		.Wait(0.75f).Run(() => {
 			if (perch.name.Contains("PerchLocation"))depth = -10;
@@ -145,15 +145,15 @@ public class Bird : Entity
 			{Complete();}
 			busy = false;
 		});
-		Run(f);
+		Run(flyScript);
 	}
 
 	public void FaceTowards(float x)
 	{
-		flipX = (position.x > x) ? true : false;
+		flipX = position.x > x;
 	}
 
-	public void EndAnimation(string n)
+	public void EndAnimation(string animName)
 	{
 		busy = false;
 	}
@@ -198,7 +198,7 @@ public class Bird : Entity
 			// the loop begins and ends at the starting point. flipX reverses the direction.
 			if (timeInState > tS) {
 				if (finishedLoop != null) finishedLoop();
-				state = 0;
+				state = IDLE;
 			}
 			else {
 				float a = 6.28318530718f / tS;

@@ -70,7 +70,7 @@ public class Butterfly : Entity
 		if (Vector2.Distance(position, (Vector2)flower.transform.position) < 0.1f)
 		{
 			state = LANDED;
-			rotation = 3.14159265f/2;
+			rotation = Mathf.PI/2;
 			Pollinate(flower);
 			return;
 		}

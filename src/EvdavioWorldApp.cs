@@ -22,11 +22,11 @@ public class EvdavioWorldApp : Lantevan.App {
 	}
 	
 	public static void PlayTapSound() {
-		EvdavioWorldApp a = Lantevan.App.instance as EvdavioWorldApp;
+		EvdavioWorldApp app = Lantevan.App.instance as EvdavioWorldApp;
 		// The cast yields null when the running app is not a EvdavioWorldApp, so the sound is
 		// skipped rather than throwing.
-		if (a && a.tapSound != null && scene != null) {
-			scene.audio.Play(a.tapSound, 1, false, true);
+		if (app && app.tapSound != null && scene != null) {
+			scene.audio.Play(app.tapSound, 1, false, true);
 		}
 	}
 

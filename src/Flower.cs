@@ -34,7 +34,7 @@ public class Flower : Entity
 		base.Start();
 		state = BUD;
 		// A range of 0 makes taps go to the petals, which forward them through PetalActivated.
-		activateRange = 00f;
+		activateRange = 0f;
 		
 		ResetToFlower();
 

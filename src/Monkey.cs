@@ -92,7 +92,7 @@ public class Monkey : Entity  {
 		.SetBusy(false);
 	}
 	
-	public void EndAnimation(string n) {
+	public void EndAnimation(string animName) {
 		PlayAnim (MonkeyAnim.Idle, false);
 	}
 	

@@ -57,8 +57,8 @@ class Penguin : Entity
     {
         state = STATE_JUMPING;
 
-        // Squwak plays the cry in any state. Squawk only plays it while the penguin is wandering.
-        Squwak();
+        // PlaySquawk plays the cry in any state. Squawk only plays it while the penguin is wandering.
+        PlaySquawk();
         gravity = false;
 
         this.velocity = velocity;
@@ -73,7 +73,7 @@ class Penguin : Entity
 
     public void Fall(int forceDepthTo = int.MaxValue)
     {
-        Squwak();
+        PlaySquawk();
 
         // The penguin rises 0.5 units above its waypoint over 0.25s. Gravity and the depth
         // override only take effect after that.
@@ -114,7 +114,7 @@ class Penguin : Entity
         state = STATE_WANDERING;
     }
 
-    public void Squwak()
+    public void PlaySquawk()
     {
         PlayAnim("squawk");
         if (squawkSFX != null)
@@ -145,7 +145,7 @@ class Penguin : Entity
     {
         state = STATE_FALL_OVER;
 
-        PlayAnim("fallover", false, (string Character) =>
+        PlayAnim("fallover", false, (string animName) =>
             {
                 PlayAnim("wiggle", true);
             }

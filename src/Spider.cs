@@ -26,7 +26,7 @@ public class Spider : Entity {
         activateRange = 0.3f;
 
         // Starts at the hide height, so the spider is out of view until the first Drop.
-        SetPosition(Random.Range(-10f, 10f), 20f);
+        SetPosition(Random.Range(-10f, 10f), hidePositionY);
     }
 
     public override void Update() {

@@ -12,8 +12,7 @@ public class SpineTesting : MonoBehaviour
 
     void Start()
     {
-        SkeletonRenderer renderer = this.GetComponent<SkeletonRenderer>();
-        skeleton = renderer.skeleton;
+        skeleton = this.GetComponent<SkeletonRenderer>().skeleton;
     }
 
     /// <summary>
